@@ -3,7 +3,6 @@ namespace BIS_V_TCPIP_DLL.Communication
     using System;
 
 
-    using System.Windows.Forms;
 
     internal class EArg_SendCompleted : System.ComponentModel.AsyncCompletedEventArgs, System.ICloneable
     {

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using BIS_V_TCPIP_DLL.Helpers;
 using System.Threading;
 using BIS_V_TCPIP_DLL;
-using BIS_V_TCPIP_DLL.Common.Implementation;
 
 namespace BIS_V_TCPIP_DLL.Communication
 {

@@ -98,7 +98,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                 case 2: { WriteBytes02(stream); break; }
                 // A PhaseIndex outside 1..2 ends here. That includes 3, which is reached after
                 // SyncWrite sends its payload.
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -213,7 +213,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -312,7 +312,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -403,7 +403,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -502,7 +502,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -587,7 +587,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -681,7 +681,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -766,7 +766,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -862,7 +862,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -952,7 +952,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -1046,7 +1046,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)
@@ -1158,7 +1158,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             {
                 case 1: { WriteBytes01(stream); break; }
                 case 2: { WriteBytes02(stream); break; }
-                default: throw new Ex_ElnovexProtocol(false, Ticket_Palantir.ENum_ElnovexError.NotFound);
+                default: throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
         private void WriteBytes01(Stream stream)

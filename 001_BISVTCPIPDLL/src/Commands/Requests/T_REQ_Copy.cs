@@ -4,7 +4,7 @@ using BIS_V_TCPIP_DLL.Communication;
 using System.IO;
 using BIS_V_TCPIP_DLL.Helpers;
 using BIS_V_TCPIP_DLL.Commands.Responses;
-using BIS_V_TCPIP_DLL.Helpers.Logging;
+using static BIS_V_TCPIP_DLL.Helpers.T_SharedPoolDLL;
 
 namespace BIS_V_TCPIP_DLL.Commands.Requests
 {

@@ -90,7 +90,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                     WriteBytes02(stream);
                     break;
                 default:
-                    throw new Ex_ElnovexProtocol(false, ECode_ElnovexProtocol.ENUM_ELNOVEX_EXCEP_WRONG_PHASE_ACCESS);
+                    throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
 

@@ -163,7 +163,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                     this.WriteBytes02(stream);
                     break;
                 default:
-                    throw new Ex_ElnovexProtocol(false, BIS_V_TCPIP_DLL.Helpers.ENum_ExceptionType.ApplicationException);
+                    throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
 

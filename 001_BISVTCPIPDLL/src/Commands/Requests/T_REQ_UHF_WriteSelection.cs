@@ -213,7 +213,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                     throw new NotImplementedException();
                 default:
                     // Any other phase index means the request was driven out of sequence.
-                    throw new Ex_ElnovexProtocol(false, BIS_V_TCPIP_DLL.Helpers.ENum_ExceptionType.ApplicationException);
+                    throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
 

@@ -142,7 +142,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                     // PhaseCount is 1, so phase 2 is never valid for this command.
                     throw new NotImplementedException();
                 default:
-                    throw new Ex_ElnovexProtocol(false, ECode_ElnovexProtocol.ENUM_ELNOVEX_EXCEP_WRONG_PHASE_ACCESS);
+                    throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
             }
         }
 

@@ -148,7 +148,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 					WriteBytes02(stream);
 					break;
 				default:
-					throw new Ex_ElnovexProtocol(false, ENum_CommunicationID.SerializeDataError);
+					throw new Ex_ElnovexProtocol(false, (byte)ENum_ErrCodes.PROTOCOL_ERROR);
 			}
 		}
 		#endregion

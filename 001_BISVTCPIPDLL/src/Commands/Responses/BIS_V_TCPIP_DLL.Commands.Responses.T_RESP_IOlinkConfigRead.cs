@@ -90,6 +90,11 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             NAK_Observer();
         }
 
+        public void WriteBytes(System.IO.Stream stream)
+        {
+            throw new NotSupportedException();
+        }
+
         //Private Methods
         private void ReadBytes01(System.IO.Stream stream)
         {

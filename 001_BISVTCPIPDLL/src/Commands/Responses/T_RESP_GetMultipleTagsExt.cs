@@ -191,7 +191,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
           this.ReadBytes02(stream);
           break;
         default:
-          throw new Ex_ElnovexProtocol (false, (byte)T_Statusnumber.UserError);
+          throw new Ex_ElnovexProtocol (false, (byte)Communication.ENum_ErrCodes.PROTOCOL_ERROR);
       }
 
       this.NAK_Observer();
@@ -223,7 +223,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       stream.Read(d1, 0, d1.Length);
       // Anything but ACK is a NAK whose next byte is the status; '1' is the status NAK_Observer
       // lets through without throwing.
-      if (d1[0] == (byte)T_ServiceBytes.ACK)
+      if (d1[0] == (byte)T_SharedPoolDLL.ACK)
         this.IsAck = true;
       else
       {
@@ -311,9 +311,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       // IsEOT
       d1 = new byte[1];
       stream.Read(d1, 0, d1.Length);
-      if (d1[0] == (byte)T_ServiceBytes.EOT)
+      if (d1[0] == (byte)T_SharedPoolDLL.EOT)
         this.IsEOT = true;
-      else if (d1[0] == (byte)T_ServiceBytes.ACK)
+      else if (d1[0] == (byte)T_SharedPoolDLL.ACK)
         this.IsAck = true;
 
       // Number of Packets

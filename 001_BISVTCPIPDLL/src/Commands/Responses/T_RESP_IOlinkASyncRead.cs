@@ -92,7 +92,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
                     this.ReadBytes02(stream);
                     break;
                 default:
-                    throw new Ex_ElnovexProtocol(false, (byte)T_Statusnumber.UserError);
+                    throw new Ex_ElnovexProtocol(false, (byte)Communication.ENum_ErrCodes.PROTOCOL_ERROR);
             }
 
             this.NAK_Observer();
@@ -137,7 +137,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             // Пакет 1:ACK = 06 h (Data are following), NAK = unknown status
             this.IsAck = false;
             stream.Read(d1, 0, d1.Length);
-            if (d1[0] == (byte)T_ServiceBytes.ACK)
+            if (d1[0] == (byte)T_SharedPoolDLL.ACK)
                 this.IsAck = true;
 
             // Set even on ACK, so Statusnumber then holds the ACK byte.
@@ -172,7 +172,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             // Пакет 1:ACK = 06 h (Data are following), NAK = 05 h (no Data available)
             this.IsAck = false;
             stream.Read(d1, 0, d1.Length);
-            if (d1[0] == (byte)T_ServiceBytes.ACK)
+            if (d1[0] == (byte)T_SharedPoolDLL.ACK)
                 this.IsAck = true;
 
             if (this.IsAck)

@@ -76,6 +76,11 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             NAK_Observer();
         }
 
+        public void WriteBytes(Stream stream)
+        {
+            throw new System.NotSupportedException();
+        }
+
         /// <param name="stream"></param>
         private void ReadBytes01(Stream stream)
         {

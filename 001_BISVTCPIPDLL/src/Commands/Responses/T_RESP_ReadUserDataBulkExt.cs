@@ -191,7 +191,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
           this.ReadBytes02 (stream);
           break;
         default:
-          throw new Ex_ElnovexProtocol (false, (byte)T_Statusnumber.UserError);
+          throw new Ex_ElnovexProtocol (false, (byte)Communication.ENum_ErrCodes.PROTOCOL_ERROR);
       }
 
       // Runs after every phase; a reply that is neither ACK nor EOT ends in an exception carrying
@@ -217,9 +217,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       // byte is the status code.
       stream.Read (b, 0, b.Length);
       this.IsAck = false;
-      if (b[0] == (Byte)T_ServiceBytes.ACK)
+      if (b[0] == (Byte)T_SharedPoolDLL.ACK)
         this.IsAck = true;
-      else if (b[0] == (Byte)T_ServiceBytes.EOT)
+      else if (b[0] == (Byte)T_SharedPoolDLL.EOT)
         this.IsEOT = true;
       s += ("IsAck: " + this.IsAck.ToString() + ", IsEOT: " + this.IsEOT.ToString());
 
@@ -307,9 +307,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       // IsEOT
       b = new byte[1];
       stream.Read (b, 0, b.Length);
-      if (b[0] == (byte)T_ServiceBytes.EOT)
+      if (b[0] == (byte)T_SharedPoolDLL.EOT)
         this.IsEOT = true;
-      else if (b[0] == (byte)T_ServiceBytes.ACK)
+      else if (b[0] == (byte)T_SharedPoolDLL.ACK)
         this.IsAck = true;
 
       s += ("IsAck: " + this.IsAck.ToString() + ", IsEOT: " + this.IsEOT.ToString());
