@@ -461,8 +461,6 @@ namespace BIS_V_TCPIP_DLL
             CommController_obj.Close();
             //----------------
 
-            CommController_obj.SendCompleted_Command_Event -= this.OnRespReceived_Command;
-
             #region T_TRACE...
             T_TraceClient.TraceMessDateTime.Invoke(
                                                 TraceEventType.Stop,

@@ -181,15 +181,11 @@ namespace BIS_V_TCPIP_DLL.Communication
                 {
                     if (this.SharedPool_obj.IsSepDataChannel)
                     {
-                        // Mirrors Open: detaches the data handler under the same conditions,
-                        // before the flags below are cleared. Open does not set the flags again,
-                        // so a later Open after Close attaches no data handler unless the flags
-                        // are set again elsewhere.
+                        // Mirrors Open: detaches the data handler under the same conditions. The
+                        // flags stay set, so a later Open attaches it again.
                         transport_channel_socket_obj.BytesReceived_SepChannel -= OnBytesReceived_Data;
                     }
                 }
-                this.SharedPool_obj.IsTCPIP_connection = false;
-                this.SharedPool_obj.IsSepDataChannel = false;
             }
     
             // Releases any caller still waiting on a reply before the transport is closed.

@@ -387,10 +387,11 @@ namespace BIS_V_TCPIP_DLL.Communication
         {
             T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Open", "");
 
+            // Close drops the closed command socket, so a reopen connects a new one.
             if (CommandSocket == null)
             {
-                T_TraceClient.TraceMessDateTime(TraceEventType.Warning, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Open", "", "CurrentSocket == null");
-                return;
+                T_TraceClient.TraceMessDateTime(TraceEventType.Information, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Open", "", "CurrentSocket == null");
+                CommandSocket = new Socket(CommandEndpoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             } // if
 
             string str = CommandEndpoint.ToString();

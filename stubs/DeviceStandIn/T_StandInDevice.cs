@@ -1,0 +1,262 @@
+// Stand-in for the RFID read/write processor: not part of the product. It keeps the state of a
+// device (heads, tags, memory) and computes each answer from it and from the request it was sent.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+
+namespace DeviceStandIn
+{
+    /// <summary>One tag in the field of a head.</summary>
+    public sealed class T_StandInTag
+    {
+        public byte[] User = new byte[T_StandInDevice.USER_MEMORY_SIZE];
+    }
+
+    /// <summary>One read/write head; Tags is empty when no tag is in its field.</summary>
+    public sealed class T_StandInHead
+    {
+        public readonly List<T_StandInTag> Tags = new List<T_StandInTag>();
+
+        public T_StandInTag Tag => Tags.Count > 0 ? Tags[0] : null;
+    }
+
+    /// <summary>
+    /// Serves the command port (and port+10, the data channel) on 127.0.0.1. Each read from a
+    /// connection is one request frame and is answered by one write.
+    /// </summary>
+    public sealed partial class T_StandInDevice : IDisposable
+    {
+        public const int USER_MEMORY_SIZE = 2048;
+        public const byte STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15;
+
+        public int Port { get; private set; }
+
+        /// <summary>Frames received, connections accepted and connections open, for callers that check traffic.</summary>
+        public int FramesReceived, Accepted, OpenConnections;
+
+        public string Version = "Stand-in RFID processor V1.0\r\nHead 1: BIS VL\r\nHead 2: BIS VM\r\nHead 3: BIS VU\r\nHead 4: BIS C\r\n";
+
+        /// <summary>Heads 1 to 4; index 0 is unused.</summary>
+        public readonly T_StandInHead[] Heads = new T_StandInHead[5];
+
+        private TcpListener commandListener, dataListener;
+        private readonly List<Socket> connections = new List<Socket>();
+        private readonly object stateLock = new object();
+
+        public T_StandInDevice()
+        {
+            for (int i = 1; i <= 4; i++)
+            {
+                Heads[i] = new T_StandInHead();
+                Heads[i].Tags.Add(new T_StandInTag());
+            }
+        }
+
+        /// <summary>Listens on PORT and PORT+10; with 0, on a free pair of ports.</summary>
+        public void Start(int port = 0)
+        {
+            while (true)
+            {
+                commandListener = new TcpListener(IPAddress.Loopback, port);
+                commandListener.Start();
+                Port = ((IPEndPoint)commandListener.LocalEndpoint).Port;
+                try
+                {
+                    dataListener = new TcpListener(IPAddress.Loopback, Port + 10);
+                    dataListener.Start();
+                    break;
+                }
+                catch (SocketException) when (port == 0)
+                {
+                    commandListener.Stop();
+                }
+            }
+            new Thread(() => AcceptLoop(commandListener)) { IsBackground = true }.Start();
+            new Thread(() => AcceptLoop(dataListener)) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            commandListener?.Stop();
+            dataListener?.Stop();
+            lock (connections)
+            {
+                foreach (Socket s in connections) s.Close();
+                connections.Clear();
+            }
+        }
+
+        private void AcceptLoop(TcpListener listener)
+        {
+            try
+            {
+                while (true)
+                {
+                    Socket socket = listener.AcceptSocket();
+                    socket.NoDelay = true;
+                    lock (connections) { connections.Add(socket); Accepted++; OpenConnections++; }
+                    new Thread(() => Serve(socket)) { IsBackground = true }.Start();
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        private void Serve(Socket socket)
+        {
+            var session = new T_Session();
+            byte[] buffer = new byte[65536];
+            try
+            {
+                int n;
+                while ((n = socket.Receive(buffer)) > 0)
+                {
+                    byte[] frame = new byte[n];
+                    Array.Copy(buffer, frame, n);
+                    byte[] reply;
+                    lock (stateLock) { FramesReceived++; reply = Handle(session, frame); }
+                    if (reply != null) socket.Send(reply);
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+            lock (connections) { connections.Remove(socket); OpenConnections--; }
+            socket.Close();
+        }
+
+        /// <summary>What a connection remembers between the phases of one command.</summary>
+        private sealed class T_Session
+        {
+            /// <summary>Takes the next phase's frame (from its 02 on, BCC removed).</summary>
+            public Func<byte[], byte[]> Pending;
+        }
+
+        #region framing
+        public static byte Bcc(byte[] data, int count)
+        {
+            byte bcc = 0;
+            for (int i = 0; i < count; i++) bcc ^= data[i];
+            return bcc;
+        }
+
+        public static byte[] WithBcc(byte[] data)
+        {
+            byte[] frame = new byte[data.Length + 1];
+            Array.Copy(data, frame, data.Length);
+            frame[data.Length] = Bcc(data, data.Length);
+            return frame;
+        }
+
+        public static byte[] Ack() => new byte[] { ACK, (byte)'0' };
+
+        public static byte[] Nak(char code) => new byte[] { NAK, (byte)code };
+
+        private static byte[] Ascii(string text) => Encoding.ASCII.GetBytes(text);
+
+        private static int Dec(byte[] body, int offset, int length) =>
+            int.Parse(Encoding.ASCII.GetString(body, offset, length));
+
+        private static byte[] Concat(params byte[][] parts)
+        {
+            var ms = new MemoryStream();
+            foreach (byte[] p in parts) ms.Write(p, 0, p.Length);
+            return ms.ToArray();
+        }
+        #endregion framing
+
+        private byte[] Handle(T_Session session, byte[] frame)
+        {
+            Func<byte[], byte[]> pending = session.Pending;
+            session.Pending = null;
+
+            // A lone STX asks for the next phase of a read; it carries no BCC.
+            if (frame.Length == 1 && frame[0] == STX)
+                return pending != null ? pending(frame) : Nak('7');
+
+            if (frame.Length < 2 || Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
+                return Nak('8');
+
+            byte[] body = new byte[frame.Length - 1];
+            Array.Copy(frame, body, body.Length);
+
+            if (body[0] == STX)
+                return pending != null ? pending(body) : Nak('7');
+
+            try
+            {
+                return Command(session, body);
+            }
+            catch (FormatException)
+            {
+                return Nak('7');
+            }
+            catch (ArgumentException)
+            {
+                return Nak('7');
+            }
+        }
+
+        private byte[] Command(T_Session session, byte[] body)
+        {
+            switch ((char)body[0])
+            {
+                case 'V':
+                    return WithBcc(Ascii(Version));
+                case 'L':
+                    return ReadUserData(session, body);
+                case 'P':
+                    return WriteUserData(session, body);
+                default:
+                    return Nak('7');
+            }
+        }
+
+        /// <summary>
+        /// The tag on a head for the D6 address / D6 length / head / bank header at offset, or
+        /// the NAK that refuses it.
+        /// </summary>
+        private bool Locate(byte[] body, int offset, out T_StandInTag tag, out int address, out int length, out byte[] nak)
+        {
+            address = Dec(body, offset, 6);
+            length = Dec(body, offset + 6, 6);
+            int head = body[offset + 12] - '0';
+            tag = null;
+            nak = null;
+            if (head < 1 || head > 4 || (body.Length > offset + 13 && body[offset + 13] != 'U'))
+                nak = Nak('7');
+            else if ((tag = Heads[head].Tag) == null)
+                nak = Nak('1');
+            else if (address + length > tag.User.Length)
+                nak = Nak('7');
+            return nak == null;
+        }
+
+        private byte[] ReadUserData(T_Session session, byte[] body)
+        {
+            if (!Locate(body, 1, out T_StandInTag tag, out int address, out int length, out byte[] nak)) return nak;
+            session.Pending = next =>
+            {
+                byte[] data = new byte[length];
+                Array.Copy(tag.User, address, data, 0, length);
+                return WithBcc(data);
+            };
+            return Ack();
+        }
+
+        private byte[] WriteUserData(T_Session session, byte[] body)
+        {
+            if (!Locate(body, 1, out T_StandInTag tag, out int address, out int length, out byte[] nak)) return nak;
+            session.Pending = next =>
+            {
+                if (next.Length - 1 != length) return Nak('4');
+                Array.Copy(next, 1, tag.User, address, length);
+                return Ack();
+            };
+            return Ack();
+        }
+    }
+}
