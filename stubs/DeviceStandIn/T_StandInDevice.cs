@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -31,6 +32,7 @@ namespace DeviceStandIn
     public sealed partial class T_StandInDevice : IDisposable
     {
         public const int USER_MEMORY_SIZE = 2048;
+        public const int PACKET_SIZE = 128;
         public const byte STX = 0x02, EOT = 0x04, ACK = 0x06, NAK = 0x15;
 
         public int Port { get; private set; }
@@ -45,6 +47,7 @@ namespace DeviceStandIn
 
         private TcpListener commandListener, dataListener;
         private readonly List<Socket> connections = new List<Socket>();
+        private readonly List<Socket> commandConnections = new List<Socket>();
         private readonly object stateLock = new object();
 
         public T_StandInDevice()
@@ -75,8 +78,8 @@ namespace DeviceStandIn
                     commandListener.Stop();
                 }
             }
-            new Thread(() => AcceptLoop(commandListener)) { IsBackground = true }.Start();
-            new Thread(() => AcceptLoop(dataListener)) { IsBackground = true }.Start();
+            new Thread(() => AcceptLoop(commandListener, commandConnections)) { IsBackground = true }.Start();
+            new Thread(() => AcceptLoop(dataListener, new List<Socket>())) { IsBackground = true }.Start();
         }
 
         public void Dispose()
@@ -90,7 +93,17 @@ namespace DeviceStandIn
             }
         }
 
-        private void AcceptLoop(TcpListener listener)
+        /// <summary>
+        /// Sends a frame on every command connection while no command runs, as a device does in
+        /// its asynchronous mode.
+        /// </summary>
+        public void SendUnsolicited(byte[] frame)
+        {
+            lock (connections)
+                foreach (Socket s in commandConnections) s.Send(frame);
+        }
+
+        private void AcceptLoop(TcpListener listener, List<Socket> own)
         {
             try
             {
@@ -98,15 +111,15 @@ namespace DeviceStandIn
                 {
                     Socket socket = listener.AcceptSocket();
                     socket.NoDelay = true;
-                    lock (connections) { connections.Add(socket); Accepted++; OpenConnections++; }
-                    new Thread(() => Serve(socket)) { IsBackground = true }.Start();
+                    lock (connections) { connections.Add(socket); own.Add(socket); Accepted++; OpenConnections++; }
+                    new Thread(() => Serve(socket, own)) { IsBackground = true }.Start();
                 }
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
         }
 
-        private void Serve(Socket socket)
+        private void Serve(Socket socket, List<Socket> own)
         {
             var session = new T_Session();
             byte[] buffer = new byte[65536];
@@ -124,7 +137,7 @@ namespace DeviceStandIn
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
-            lock (connections) { connections.Remove(socket); OpenConnections--; }
+            lock (connections) { connections.Remove(socket); own.Remove(socket); OpenConnections--; }
             socket.Close();
         }
 
@@ -209,54 +222,140 @@ namespace DeviceStandIn
                 case 'L':
                     return ReadUserData(session, body);
                 case 'P':
+                case 'Z':
                     return WriteUserData(session, body);
+                case 'H':
+                    return ReadUserDataExt(session, body);
+                case 'F':
+                case '&':
+                    return WriteUserDataExt(session, body);
+                case 'C':
+                    return WriteConstant(session, body);
+                case 'c':
+                    return Copy(session, body);
                 default:
                     return Nak('7');
             }
         }
 
         /// <summary>
-        /// The tag on a head for the D6 address / D6 length / head / bank header at offset, or
-        /// the NAK that refuses it.
+        /// The tag on a head whose user memory holds address..address+length, or the NAK that
+        /// refuses it: protocol error for a head the device lacks or a range outside the memory,
+        /// no tag for an empty field.
         /// </summary>
-        private bool Locate(byte[] body, int offset, out T_StandInTag tag, out int address, out int length, out byte[] nak)
+        private byte[] Check(int head, int address, int length, out T_StandInTag tag)
+        {
+            tag = null;
+            if (head < 1 || head > 4) return Nak('7');
+            if ((tag = Heads[head].Tag) == null) return Nak('1');
+            if (address < 0 || length < 0 || address + length > tag.User.Length) return Nak('7');
+            return null;
+        }
+
+        /// <summary>Checks the D6 address, D6 length, head digit and bank 'U' header at offset.</summary>
+        private byte[] CheckHeader(byte[] body, int offset, out T_StandInTag tag, out int address, out int length)
         {
             address = Dec(body, offset, 6);
             length = Dec(body, offset + 6, 6);
-            int head = body[offset + 12] - '0';
-            tag = null;
-            nak = null;
-            if (head < 1 || head > 4 || (body.Length > offset + 13 && body[offset + 13] != 'U'))
-                nak = Nak('7');
-            else if ((tag = Heads[head].Tag) == null)
-                nak = Nak('1');
-            else if (address + length > tag.User.Length)
-                nak = Nak('7');
-            return nak == null;
+            if (body.Length > offset + 13 && body[offset + 13] != 'U') { tag = null; return Nak('7'); }
+            return Check(body[offset + 12] - '0', address, length, out tag);
         }
 
         private byte[] ReadUserData(T_Session session, byte[] body)
         {
-            if (!Locate(body, 1, out T_StandInTag tag, out int address, out int length, out byte[] nak)) return nak;
+            byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
+            if (nak != null) return nak;
+            session.Pending = next => WithBcc(Slice(tag.User, address, length));
+            return Ack();
+        }
+
+        /// <summary>P and InitCRC Z: the data follows the STX of phase 2.</summary>
+        private byte[] WriteUserData(T_Session session, byte[] body)
+        {
+            byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
+            if (nak != null) return nak;
             session.Pending = next =>
             {
-                byte[] data = new byte[length];
-                Array.Copy(tag.User, address, data, 0, length);
-                return WithBcc(data);
+                if (next.Length - 1 != length) return Nak('4');
+                return Store(tag, address, next, 1, length);
             };
             return Ack();
         }
 
-        private byte[] WriteUserData(T_Session session, byte[] body)
+        /// <summary>Ext reads: packets of PACKET_SIZE bytes, 06 while more follow, 04 for the last.</summary>
+        private byte[] ReadUserDataExt(T_Session session, byte[] body)
         {
-            if (!Locate(body, 1, out T_StandInTag tag, out int address, out int length, out byte[] nak)) return nak;
+            byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
+            if (nak != null) return nak;
+            int count = Math.Max(1, (length + PACKET_SIZE - 1) / PACKET_SIZE), index = 0;
+            Func<byte[], byte[]> packet = null;
+            packet = next =>
+            {
+                int offset = index * PACKET_SIZE, n = Math.Min(PACKET_SIZE, length - offset);
+                index++;
+                if (index < count) session.Pending = packet;
+                return WithBcc(Concat(new[] { index < count ? ACK : EOT }, Ascii($"{count:D3}{index:D3}{n:D6}"), Slice(tag.User, address + offset, n)));
+            };
+            session.Pending = packet;
+            return Ack();
+        }
+
+        /// <summary>Ext writes (F, InitCRCExt &): each phase 2 frame is STX, D6 count and that many bytes.</summary>
+        private byte[] WriteUserDataExt(T_Session session, byte[] body)
+        {
+            byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
+            if (nak != null) return nak;
+            int written = 0;
+            Func<byte[], byte[]> chunk = null;
+            chunk = next =>
+            {
+                int n = Dec(next, 1, 6);
+                if (next.Length != 7 + n || written + n > length) return Nak('4');
+                byte[] reply = Store(tag, address + written, next, 7, n);
+                written += n;
+                if (written < length) session.Pending = chunk;
+                return reply;
+            };
+            session.Pending = chunk;
+            return Ack();
+        }
+
+        private byte[] WriteConstant(T_Session session, byte[] body)
+        {
+            byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
+            if (nak != null) return nak;
             session.Pending = next =>
             {
-                if (next.Length - 1 != length) return Nak('4');
-                Array.Copy(next, 1, tag.User, address, length);
-                return Ack();
+                if (next.Length != 2) return Nak('4');
+                return Store(tag, address, Enumerable.Repeat(next[1], length).ToArray(), 0, length);
             };
             return Ack();
+        }
+
+        /// <summary>c: D6 source, D6 target, D6 length, source head, target head, 'U'.</summary>
+        private byte[] Copy(T_Session session, byte[] body)
+        {
+            int source = Dec(body, 1, 6), target = Dec(body, 7, 6), length = Dec(body, 13, 6);
+            T_StandInTag to = null;
+            byte[] nak = Check(body[19] - '0', source, length, out T_StandInTag from)
+                         ?? Check(body[20] - '0', target, length, out to);
+            if (nak != null) return nak;
+            session.Pending = next => Store(to, target, Slice(from.User, source, length), 0, length);
+            return Ack();
+        }
+
+        /// <summary>Writes length bytes of data from offset into the tag's user memory at address.</summary>
+        private byte[] Store(T_StandInTag tag, int address, byte[] data, int offset, int length)
+        {
+            Array.Copy(data, offset, tag.User, address, length);
+            return Ack();
+        }
+
+        private static byte[] Slice(byte[] data, int offset, int length)
+        {
+            byte[] part = new byte[length];
+            Array.Copy(data, offset, part, 0, length);
+            return part;
         }
     }
 }
