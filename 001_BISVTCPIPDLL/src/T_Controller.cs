@@ -1575,8 +1575,7 @@ namespace BIS_V_TCPIP_DLL
 
         #region ReadTypeAndSerial...
         /// <summary>
-        /// Each round here passes null instead of respIn, so every phase starts from a fresh
-        /// response object.
+        /// Each round passes the previous response, so the next phase continues from its state.
         /// </summary>
         public byte[] ReadTypeAndSerial(int headnum)
         {
@@ -1615,7 +1614,7 @@ namespace BIS_V_TCPIP_DLL
             SharedPool_obj.DoSkipCommandCycles = false;
             do
             {
-                respIn = (T_RESP_ReadTypeAndSerial)SendAndUnwrapResponse(reqOut, null);
+                respIn = (T_RESP_ReadTypeAndSerial)SendAndUnwrapResponse(reqOut, respIn);
 
             } while (respIn != null && (!respIn.ProtocolDone && !SharedPool_obj.DoSkipCommandCycles));
 

@@ -15,6 +15,18 @@ namespace DeviceStandIn
     public sealed class T_StandInTag
     {
         public byte[] User = new byte[T_StandInDevice.USER_MEMORY_SIZE];
+        public byte[] Epc, Tid, TypeAndSerial;
+        public byte[] KillPassword = new byte[8];
+
+        /// <summary>Set by SetLock: writes to the user memory get a NAK (memory locked).</summary>
+        public bool Locked;
+
+        public T_StandInTag(int head, int index)
+        {
+            Epc = new byte[] { 0xE2, 0x00, 0x30, 0x41, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, (byte)head, (byte)index };
+            Tid = new byte[] { 0xE2, 0x80, 0x11, 0x05, 0x20, 0x00, (byte)head, (byte)index };
+            TypeAndSerial = Encoding.ASCII.GetBytes($"TYPE{head}SN{index:D4}");
+        }
     }
 
     /// <summary>One read/write head; Tags is empty when no tag is in its field.</summary>
@@ -22,7 +34,12 @@ namespace DeviceStandIn
     {
         public readonly List<T_StandInTag> Tags = new List<T_StandInTag>();
 
-        public T_StandInTag Tag => Tags.Count > 0 ? Tags[0] : null;
+        /// <summary>The tag that Select chose; the head's commands go to it until Unselect.</summary>
+        public T_StandInTag Selected;
+
+        public int RssiL, RssiQ;
+
+        public T_StandInTag Tag => Selected ?? (Tags.Count > 0 ? Tags[0] : null);
     }
 
     /// <summary>
@@ -54,8 +71,8 @@ namespace DeviceStandIn
         {
             for (int i = 1; i <= 4; i++)
             {
-                Heads[i] = new T_StandInHead();
-                Heads[i].Tags.Add(new T_StandInTag());
+                Heads[i] = new T_StandInHead { RssiL = 40 + i, RssiQ = 60 + i };
+                Heads[i].Tags.Add(new T_StandInTag(i, 0));
             }
         }
 
@@ -233,6 +250,26 @@ namespace DeviceStandIn
                     return WriteConstant(session, body);
                 case 'c':
                     return Copy(session, body);
+                case 'O':
+                    return ReadId(session, body, tag => tag.Epc, true);
+                case 'y':
+                    return ReadId(session, body, tag => tag.Tid, false);
+                case 'A':
+                    return ReadId(session, body, tag => tag.TypeAndSerial, true);
+                case 'v':
+                    return WriteEpc(session, body);
+                case 'z':
+                    return Select(body);
+                case 'n':
+                    return Unselect(body);
+                case 'k':
+                    return Kill(session, body);
+                case 'l':
+                    return Lock(session, body);
+                case 'd':
+                    return SetDisplayOutput(session, body);
+                case 'r':
+                    return GetRssi(session, body);
                 default:
                     return Nak('7');
             }
@@ -344,9 +381,120 @@ namespace DeviceStandIn
             return Ack();
         }
 
+        /// <summary>The tag on the head named by the digit at offset, or the NAK that refuses it.</summary>
+        private byte[] HeadTag(byte[] body, int offset, out T_StandInTag tag) => Check(body[offset] - '0', 0, 0, out tag);
+
+        /// <summary>O, y and A: phase 2 answers 06, the head digit, [D2 length,] the bytes.</summary>
+        private byte[] ReadId(T_Session session, byte[] body, Func<T_StandInTag, byte[]> id, bool withLength)
+        {
+            byte[] nak = HeadTag(body, 1, out T_StandInTag tag);
+            if (nak != null) return nak;
+            session.Pending = next => WithBcc(Concat(new[] { ACK, body[1] }, withLength ? Ascii($"{id(tag).Length:D2}") : new byte[0], id(tag)));
+            return Ack();
+        }
+
+        private byte[] WriteEpc(T_Session session, byte[] body)
+        {
+            byte[] nak = HeadTag(body, 1, out T_StandInTag tag);
+            if (nak != null) return nak;
+            int length = Dec(body, 2, 2);
+            session.Pending = next =>
+            {
+                if (next.Length - 1 != length) return Nak('4');
+                tag.Epc = Slice(next, 1, length);
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>
+        /// z: head, E/T, a 64-byte block (length in byte 0, the ID right-aligned), D6 address, D6
+        /// length, data. A tag on the head with that EPC or TID becomes the selected one.
+        /// </summary>
+        private byte[] Select(byte[] body)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4 || body.Length < 3 + 64 + 12) return Nak('7');
+            int length = body[3];
+            byte[] id = Slice(body, 3 + Math.Max(2, 64 - length), Math.Min(length, 62));
+            T_StandInTag found = Heads[head].Tags.Find(t => SameBytes(body[2] == 'T' ? t.Tid : t.Epc, id));
+            if (found == null) return Nak('1');
+            Heads[head].Selected = found;
+            return Ack();
+        }
+
+        private byte[] Unselect(byte[] body)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4) return Nak('7');
+            Heads[head].Selected = null;
+            return Ack();
+        }
+
+        /// <summary>k: head and four 2-byte password parts; the tag whose kill password they match is killed.</summary>
+        private byte[] Kill(T_Session session, byte[] body)
+        {
+            byte[] nak = HeadTag(body, 1, out T_StandInTag tag);
+            if (nak != null) return nak;
+            if (!SameBytes(Slice(body, 2, body.Length - 2), tag.KillPassword)) return Nak('g');
+            int head = body[1] - '0';
+            session.Pending = next =>
+            {
+                Heads[head].Tags.Remove(tag);
+                if (Heads[head].Selected == tag) Heads[head].Selected = null;
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>l: head, mask, action (high then low bytes); the user memory is locked where both have bits set.</summary>
+        private byte[] Lock(T_Session session, byte[] body)
+        {
+            byte[] nak = HeadTag(body, 1, out T_StandInTag tag);
+            if (nak != null) return nak;
+            int half = (body.Length - 2) / 2;
+            if (half == 0 || half * 2 != body.Length - 2) return Nak('7');
+            bool locks = false;
+            for (int i = 0; i < half; i++) locks |= (body[2 + i] & body[2 + half + i]) != 0;
+            session.Pending = next =>
+            {
+                tag.Locked = locks;
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>The text that SetDisplayOutput showed last.</summary>
+        public byte[] Display;
+
+        private byte[] SetDisplayOutput(T_Session session, byte[] body)
+        {
+            int length = Dec(body, 1, 2);
+            session.Pending = next =>
+            {
+                if (next.Length - 1 != length) return Nak('7');
+                Display = Slice(next, 1, length);
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>r: head, D3 type; phase 2 answers 06, the head digit, D3 L and D3 Q.</summary>
+        private byte[] GetRssi(T_Session session, byte[] body)
+        {
+            byte[] nak = HeadTag(body, 1, out T_StandInTag tag);
+            if (nak != null) return nak;
+            T_StandInHead head = Heads[body[1] - '0'];
+            session.Pending = next => WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{head.RssiL:D3}{head.RssiQ:D3}")));
+            return Ack();
+        }
+
+        private static bool SameBytes(byte[] a, byte[] b) => a.AsSpan().SequenceEqual(b);
+
         /// <summary>Writes length bytes of data from offset into the tag's user memory at address.</summary>
         private byte[] Store(T_StandInTag tag, int address, byte[] data, int offset, int length)
         {
+            if (tag.Locked) return Nak('h');
             Array.Copy(data, offset, tag.User, address, length);
             return Ack();
         }

@@ -12,7 +12,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
     /// Reads the tag type and serial reply in two phases: first an ACK and status pair, then head
     /// number, length and data.
     /// </summary>
-    internal class T_RESP_ReadTypeAndSerial: IF_ByteArraySerializable
+    internal class T_RESP_ReadTypeAndSerial: IF_ByteArraySerializable, IF_Response
     {
         #region Variables
 
@@ -44,6 +44,25 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         /// Data
         /// </summary> 
         public byte[] Data { get; private set; }
+
+        /// <summary>
+        /// Copies the phase and done state from the previous response, so phase 2 follows phase 1.
+        /// </summary>
+        private object _responseInstance;
+        public object ResponseInstance
+        {
+            get { return _responseInstance; }
+            set
+            {
+                _responseInstance = value;
+                T_RESP_ReadTypeAndSerial previous = _responseInstance as T_RESP_ReadTypeAndSerial;
+                if (previous != null)
+                {
+                    this.ProtokolPhase = previous.ProtokolPhase;
+                    this.ProtocolDone = previous.ProtocolDone;
+                }
+            }
+        }
 
         #endregion Variables
 
