@@ -270,6 +270,24 @@ namespace DeviceStandIn
                     return SetDisplayOutput(session, body);
                 case 'r':
                     return GetRssi(session, body);
+                case 'N':
+                    return GetNumberOfTags(session, body);
+                case 'M':
+                    return GetMultipleTags(session, body, false);
+                case ',':
+                    return GetMultipleTags(session, body, true);
+                case 'S':
+                    return CheckSynchron(body);
+                case 'U':
+                    return GetTagTypeAndId();
+                case 'I':
+                    return ReadUserDataBulk(session, body, false);
+                case '>':
+                    return ReadUserDataBulk(session, body, true);
+                case 'w':
+                    return WriteUserDataBulk(session, body, false);
+                case '<':
+                    return WriteUserDataBulk(session, body, true);
                 default:
                     return Nak('7');
             }
@@ -486,6 +504,161 @@ namespace DeviceStandIn
             if (nak != null) return nak;
             T_StandInHead head = Heads[body[1] - '0'];
             session.Pending = next => WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{head.RssiL:D3}{head.RssiQ:D3}")));
+            return Ack();
+        }
+
+        /// <summary>Tags per packet of the tag lists and bytes per packet of the bulk reads.</summary>
+        public const int TAGS_PER_PACKET = 2, BULK_PACKET_SIZE = 100;
+
+        private readonly DateTime started = DateTime.UtcNow;
+
+        private byte[] GetNumberOfTags(T_Session session, byte[] body)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4) return Nak('7');
+            session.Pending = next => WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{Heads[head].Tags.Count:D3}")));
+            return Ack();
+        }
+
+        /// <summary>
+        /// M and ',': head, E/T, D3 max, subset. The header answers 06 h E/T D3 count D2 block
+        /// size; then each 02 gets a packet of records (count digit, separator, the block with
+        /// the ID length first and the ID right-aligned; Ext adds PC, XPC1, XPC2, RSSI, time).
+        /// </summary>
+        private byte[] GetMultipleTags(T_Session session, byte[] body, bool ext)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4) return Nak('7');
+            bool epc = body[2] == 'E';
+            List<T_StandInTag> tags = Heads[head].Tags.GetRange(0, Math.Min(Heads[head].Tags.Count, Dec(body, 3, 3)));
+            if (tags.Count == 0) return Nak('1');
+            int block = tags.Max(t => (epc ? t.Epc : t.Tid).Length) + 1;
+            int packets = (tags.Count + TAGS_PER_PACKET - 1) / TAGS_PER_PACKET, index = 0;
+            Func<byte[], byte[]> packet = null;
+            packet = next =>
+            {
+                var records = new MemoryStream();
+                foreach (T_StandInTag tag in tags.Skip(index * TAGS_PER_PACKET).Take(TAGS_PER_PACKET))
+                {
+                    byte[] id = epc ? tag.Epc : tag.Tid, field = new byte[block];
+                    field[0] = (byte)id.Length;
+                    Array.Copy(id, 0, field, block - id.Length, id.Length);
+                    records.Write(Concat(Ascii("1 "), field));
+                    if (ext)
+                        records.Write(Concat(new byte[] { (byte)(tag.Epc.Length / 2 << 3), 0, 0, 0, 0, 0 },
+                            Ascii($"{Heads[head].RssiL:D3}{(long)(DateTime.UtcNow - started).TotalMilliseconds % 1000000000:D9}")));
+                }
+                index++;
+                if (index < packets) session.Pending = packet;
+                byte[] data = records.ToArray();
+                return WithBcc(Concat(new[] { index < packets ? ACK : EOT }, ext ? new byte[0] : new[] { body[1] },
+                    Ascii($"{packets:D3}{index:D3}{data.Length:D6}"), data));
+            };
+            session.Pending = packet;
+            return WithBcc(Concat(new[] { ACK, body[1], body[2] }, Ascii($"{tags.Count:D3}{block:D2}")));
+        }
+
+        /// <summary>
+        /// S: head, E/T, D3 max; one reply: read number, 4-byte length, "0" and the head digit,
+        /// E/T, D3 count, record length "64", and per tag a status, a start block and 64 bytes
+        /// (D2 ID length first, the ID right-aligned).
+        /// </summary>
+        private byte[] CheckSynchron(byte[] body)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4) return Nak('7');
+            bool epc = body[2] == 'E';
+            var records = new MemoryStream();
+            List<T_StandInTag> tags = Heads[head].Tags.GetRange(0, Math.Min(Heads[head].Tags.Count, Dec(body, 3, 3)));
+            foreach (T_StandInTag tag in tags)
+            {
+                byte[] id = epc ? tag.Epc : tag.Tid, record = new byte[64];
+                Ascii($"{id.Length:D2}").CopyTo(record, 0);
+                id.CopyTo(record, 64 - id.Length);
+                records.Write(Concat(new byte[] { 0, 0 }, record));
+            }
+            byte[] rest = Concat(new[] { (byte)'0', body[1], body[2] }, Ascii($"{tags.Count:D3}64"), records.ToArray());
+            return WithBcc(Concat(new byte[] { (byte)'1', 0, 0, (byte)(rest.Length >> 8), (byte)rest.Length }, rest));
+        }
+
+        /// <summary>
+        /// U: per head its status digit, head type digit, D2 data carrier type and ID (the EPC
+        /// of a VU head's tag, the TID of any other), as T_TagList_CLMU reads it.
+        /// </summary>
+        private byte[] GetTagTypeAndId()
+        {
+            var reply = new MemoryStream();
+            for (int head = 1; head <= 4; head++)
+            {
+                T_StandInTag tag = Heads[head].Tag;
+                int type = HeadTypes[head];
+                byte[] id = tag == null ? new byte[type == 4 ? 12 : 8] : type == 4 ? tag.Epc : tag.Tid;
+                reply.Write(Concat(Ascii($"{(tag == null ? 1 : 0)}{type}{(tag == null ? 0 : DataCarrierTypes[head]):D2}"), id));
+            }
+            return WithBcc(reply.ToArray());
+        }
+
+        /// <summary>Head types as the version text names them (VL, VM, VU, C) and their tags' carrier types.</summary>
+        private static readonly int[] HeadTypes = { 0, 2, 3, 4, 1 }, DataCarrierTypes = { 0, 1, 5, 0, 4 };
+
+        /// <summary>
+        /// Bulk headers: head, D6 address, D6 length, subset, D3 max (and a bank for Ext). The tags
+        /// of the head that the command reaches, or the NAK that refuses it.
+        /// </summary>
+        private byte[] BulkTags(byte[] body, bool ext, out List<T_StandInTag> tags, out int address, out int length)
+        {
+            int head = body[1] - '0', end = body.Length - (ext ? 1 : 0);
+            address = Dec(body, 2, 6);
+            length = Dec(body, 8, 6);
+            tags = null;
+            if (head < 1 || head > 4 || (ext && body[end] != 'U')) return Nak('7');
+            tags = Heads[head].Tags.GetRange(0, Math.Min(Heads[head].Tags.Count, Dec(body, end - 3, 3)));
+            if (tags.Count == 0) return Nak('1');
+            return address + length > USER_MEMORY_SIZE ? Nak('7') : null;
+        }
+
+        /// <summary>
+        /// I and '>': the header answers 06 h D3 tags (Ext: the ID byte count, one raw byte and a
+        /// pad) D6 total; then each 02 gets a packet 06/04 h D3 count D3 index D4 length data.
+        /// The data is each tag's range in turn (Ext: each tag's EPC, then its range).
+        /// </summary>
+        private byte[] ReadUserDataBulk(T_Session session, byte[] body, bool ext)
+        {
+            byte[] nak = BulkTags(body, ext, out List<T_StandInTag> tags, out int address, out int length);
+            if (nak != null) return nak;
+            int idLength = ext ? tags[0].Epc.Length : 0;
+            byte[] all = Concat(tags.Select(t => Concat(ext ? t.Epc : new byte[0], Slice(t.User, address, length))).ToArray());
+            int packets = Math.Max(1, (all.Length + BULK_PACKET_SIZE - 1) / BULK_PACKET_SIZE), index = 0;
+            Func<byte[], byte[]> packet = null;
+            packet = next =>
+            {
+                byte[] data = all.Skip(index * BULK_PACKET_SIZE).Take(BULK_PACKET_SIZE).ToArray();
+                index++;
+                if (index < packets) session.Pending = packet;
+                return WithBcc(Concat(new[] { index < packets ? ACK : EOT, body[1] }, Ascii($"{packets:D3}{index:D3}{data.Length:D4}"), data));
+            };
+            session.Pending = packet;
+            return WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{tags.Count:D3}"), ext ? new[] { (byte)idLength, (byte)'0' } : new byte[0], Ascii($"{all.Length:D6}")));
+        }
+
+        /// <summary>
+        /// w and '&lt;': the header gets an ACK; 02 D6 n data writes the data into every tag and
+        /// answers 06 h D3 tags D4 written (Ext: the ID byte count and a pad) and 'F' for done.
+        /// </summary>
+        private byte[] WriteUserDataBulk(T_Session session, byte[] body, bool ext)
+        {
+            byte[] nak = BulkTags(body, ext, out List<T_StandInTag> tags, out int address, out int length);
+            if (nak != null) return nak;
+            session.Pending = next =>
+            {
+                int n = Dec(next, 1, 6);
+                if (next.Length != 7 + n || n > length) return Nak('4');
+                int written = 0;
+                foreach (T_StandInTag tag in tags)
+                    if (Store(tag, address, next, 7, n)[0] == ACK) written++;
+                return WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{tags.Count:D3}{written:D4}"),
+                    ext ? new[] { (byte)tags[0].Epc.Length, (byte)'0' } : new byte[0], Ascii("F")));
+            };
             return Ack();
         }
 
