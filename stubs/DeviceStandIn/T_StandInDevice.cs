@@ -39,6 +39,21 @@ namespace DeviceStandIn
 
         public int RssiL, RssiQ;
 
+        /// <summary>The head's parameters by ID; an ID not held here gets a NAK (parameter error).</summary>
+        public readonly Dictionary<int, byte[]> Parameters = new Dictionary<int, byte[]>
+        {
+            [0x0002] = new byte[] { 4 },
+            [0x1001] = Encoding.ASCII.GetBytes("20"),
+            [0x1003] = new byte[] { 0 },
+            [0x1007] = Encoding.ASCII.GetBytes("user"),
+        };
+
+        /// <summary>Set by SetCustomParameter.</summary>
+        public int CustomParameter;
+
+        /// <summary>The 21 characters of T_HeadParameters, the two of the antenna power.</summary>
+        public byte[] HeadParameters, AntennaPower = Encoding.ASCII.GetBytes("20");
+
         public T_StandInTag Tag => Selected ?? (Tags.Count > 0 ? Tags[0] : null);
     }
 
@@ -71,7 +86,7 @@ namespace DeviceStandIn
         {
             for (int i = 1; i <= 4; i++)
             {
-                Heads[i] = new T_StandInHead { RssiL = 40 + i, RssiQ = 60 + i };
+                Heads[i] = new T_StandInHead { RssiL = 40 + i, RssiQ = 60 + i, HeadParameters = Ascii($"{i}00010000000000000000") };
                 Heads[i].Tags.Add(new T_StandInTag(i, 0));
             }
         }
@@ -284,6 +299,32 @@ namespace DeviceStandIn
                     return ReadUserDataBulk(session, body, false);
                 case '>':
                     return ReadUserDataBulk(session, body, true);
+                case 'G':
+                    return ReadParameter(body);
+                case 'E':
+                    return WriteParameter(body);
+                case '$':
+                    return SetHeadValue(session, body, h => h.CustomParameter = body[2] - '0');
+                case 'p':
+                    return SetHeadValue(session, body, h => h.AntennaPower = Slice(body, 2, 2));
+                case 'o':
+                    return GetHeadValue(session, body, h => h.AntennaPower);
+                case 'h':
+                    return SetHeadValue(session, body, h => h.HeadParameters = Slice(body, 1, 21));
+                case 't':
+                    return GetHeadValue(session, body, h => h.HeadParameters);
+                case 'f':
+                    return SetValue(session, () => DeviceParameters = Slice(body, 1, 7));
+                case 'T':
+                    return GetValue(session, () => DeviceParameters);
+                case 'j':
+                    return SetValue(session, () => NetParameters = Slice(body, 1, 25));
+                case 'm':
+                    return GetValue(session, () => NetParameters);
+                case 'W':
+                    return Selection(body, true);
+                case 'R':
+                    return Selection(body, false);
                 case 'w':
                     return WriteUserDataBulk(session, body, false);
                 case '<':
@@ -659,6 +700,102 @@ namespace DeviceStandIn
                 return WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{tags.Count:D3}{written:D4}"),
                     ext ? new[] { (byte)tags[0].Epc.Length, (byte)'0' } : new byte[0], Ascii("F")));
             };
+            return Ack();
+        }
+
+        /// <summary>Accounts that a UHF login (parameter 0x1007: name, 0x01, password) accepts.</summary>
+        public readonly Dictionary<string, string> Accounts = new Dictionary<string, string>
+        {
+            ["user"] = "user", ["expert"] = "expert", ["admin"] = "admin",
+        };
+
+        /// <summary>The device parameters (two flag characters, multimode and heads 1 to 4), the 25 of T_NetParameters.</summary>
+        public byte[] DeviceParameters = Encoding.ASCII.GetBytes("0011111"), NetParameters = Encoding.ASCII.GetBytes("7f000001ff0000007f0000010");
+
+        /// <summary>G: head, X4 ID; answers 06 '0' head D2 length X4 ID data.</summary>
+        private byte[] ReadParameter(byte[] body)
+        {
+            int head = body[1] - '0', id = Convert.ToInt32(Encoding.ASCII.GetString(body, 2, 4), 16);
+            if (head < 1 || head > 4) return Nak('7');
+            if (!Heads[head].Parameters.TryGetValue(id, out byte[] value)) return Nak('i');
+            return WithBcc(Concat(new[] { ACK, (byte)'0', body[1] }, Ascii($"{value.Length:D2}{id:X4}"), value));
+        }
+
+        /// <summary>E: head, D2 length, X4 ID, data. Writing 0x1007 logs in: a wrong account logs out.</summary>
+        private byte[] WriteParameter(byte[] body)
+        {
+            int head = body[1] - '0', length = Dec(body, 2, 2), id = Convert.ToInt32(Encoding.ASCII.GetString(body, 4, 4), 16);
+            if (head < 1 || head > 4 || body.Length != 8 + length) return Nak('7');
+            if (!Heads[head].Parameters.ContainsKey(id)) return Nak('i');
+            byte[] value = Slice(body, 8, length);
+            if (id == 0x1007)
+            {
+                string[] login = Encoding.ASCII.GetString(value).Split('\x01');
+                value = login.Length == 2 && Accounts.TryGetValue(login[0], out string pw) && pw == login[1] ? Ascii(login[0]) : new byte[0];
+            }
+            Heads[head].Parameters[id] = value;
+            return Ack();
+        }
+
+        /// <summary>Two-phase sets: the header carries the value, which is kept when the 02 comes.</summary>
+        private byte[] SetValue(T_Session session, Action set)
+        {
+            session.Pending = next => { set(); return Ack(); };
+            return Ack();
+        }
+
+        /// <summary>Two-phase gets: phase 2 answers 06 and the value.</summary>
+        private byte[] GetValue(T_Session session, Func<byte[]> get)
+        {
+            session.Pending = next => WithBcc(Concat(new[] { ACK }, get()));
+            return Ack();
+        }
+
+        private byte[] SetHeadValue(T_Session session, byte[] body, Action<T_StandInHead> set)
+        {
+            int head = body[1] - '0';
+            return head < 1 || head > 4 ? Nak('7') : SetValue(session, () => set(Heads[head]));
+        }
+
+        private byte[] GetHeadValue(T_Session session, byte[] body, Func<T_StandInHead, byte[]> get)
+        {
+            int head = body[1] - '0';
+            return head < 1 || head > 4 ? Nak('7') : GetValue(session, () => get(Heads[head]));
+        }
+
+        /// <summary>
+        /// W and R: head, E/T, the 64-byte ID block (ID right-aligned), data type E/T/U, D6
+        /// address, D6 length (W: the data). The tag whose ID ends the block is written or read;
+        /// R answers 06, D4 length of the rest, R, head, E/T, the block, the type, address,
+        /// length and data.
+        /// </summary>
+        private byte[] Selection(byte[] body, bool write)
+        {
+            int head = body[1] - '0';
+            if (head < 1 || head > 4 || body.Length < 3 + 64 + 13) return Nak('7');
+            byte[] block = Slice(body, 3, 64);
+            T_StandInTag tag = Heads[head].Tags.Find(t =>
+            {
+                byte[] id = body[2] == 'T' ? t.Tid : t.Epc;
+                return SameBytes(Slice(block, 64 - id.Length, id.Length), id) && block.Skip(2).Take(62 - id.Length).All(b => b == 0);
+            });
+            if (tag == null) return Nak('1');
+            byte[] memory = body[67] == 'E' ? tag.Epc : body[67] == 'T' ? tag.Tid : tag.User;
+            int address = Dec(body, 68, 6), length = Dec(body, 74, 6);
+            if (address + length > memory.Length) return Nak('7');
+            if (write)
+            {
+                if (body.Length != 80 + length) return Nak('4');
+                if (body[67] == 'T') return Nak('a');
+                return body[67] == 'U' ? Store(tag, address, body, 80, length) : Put(body, 80, memory, address, length);
+            }
+            byte[] rest = Concat(Slice(body, 0, 80), Slice(memory, address, length));
+            return WithBcc(Concat(new[] { ACK }, Ascii($"{rest.Length:D4}"), rest));
+        }
+
+        private static byte[] Put(byte[] source, int offset, byte[] target, int address, int length)
+        {
+            Array.Copy(source, offset, target, address, length);
             return Ack();
         }
 
