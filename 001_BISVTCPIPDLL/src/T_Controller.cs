@@ -4332,7 +4332,7 @@ namespace BIS_V_TCPIP_DLL
 
         #region IOlink_GetInput...
         /// <summary>
-        /// Sends a request to read one input pin, then returns ulout.
+        /// Sends a request to read one input pin, then returns its value.
         /// </summary>
         public UInt32 IOlink_GetInput(UInt32 pin_number)
         {
@@ -4393,6 +4393,8 @@ namespace BIS_V_TCPIP_DLL
                                                 "BIS_V_TCPIP_DLL.T_Controller", nameof(IOlink_GetInput)
                                             );
             #endregion T_TRACE...
+
+            ulout = respIn.IOLink_PinValue;
 
             return ulout;
         }

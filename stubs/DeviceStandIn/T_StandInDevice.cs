@@ -217,30 +217,24 @@ namespace DeviceStandIn
         {
             Func<byte[], byte[]> pending = session.Pending;
             session.Pending = null;
-
-            // A lone STX asks for the next phase of a read; it carries no BCC.
-            if (frame.Length == 1 && frame[0] == STX)
-                return pending != null ? pending(frame) : Nak('7');
-
-            if (frame.Length < 2 || Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
-                return Nak('8');
-
-            byte[] body = new byte[frame.Length - 1];
-            Array.Copy(frame, body, body.Length);
-
-            if (body[0] == STX)
-                return pending != null ? pending(body) : Nak('7');
-
             try
             {
+                // A lone STX asks for the next phase of a read; it carries no BCC.
+                if (frame.Length == 1 && frame[0] == STX)
+                    return pending != null ? pending(frame) : Nak('7');
+
+                if (frame.Length < 2 || Bcc(frame, frame.Length - 1) != frame[frame.Length - 1])
+                    return Nak('8');
+
+                byte[] body = Slice(frame, 0, frame.Length - 1);
+                if (body[0] == STX)
+                    return pending != null ? pending(body) : Nak('7');
+
                 return Command(session, body);
             }
-            catch (FormatException)
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
             {
-                return Nak('7');
-            }
-            catch (ArgumentException)
-            {
+                // A request too short or with fields out of form is a protocol error.
                 return Nak('7');
             }
         }
@@ -325,6 +319,22 @@ namespace DeviceStandIn
                     return Selection(body, true);
                 case 'R':
                     return Selection(body, false);
+                case 'g':
+                    return SetValue(session, () => IoLinkConfig = Slice(body, 1, 40));
+                case '#':
+                    return GetValue(session, () => IoLinkConfig);
+                case 'X':
+                    return IoLinkSyncWrite(session, body);
+                case 'Y':
+                    return IoLinkSyncRead(session, body);
+                case 'e':
+                    return IoLinkAsyncWrite(session, body);
+                case 'i':
+                    return IoLinkAsyncRead(session, body);
+                case '/':
+                    return SetValue(session, () => IoLinkPins[body[1] - '0'] = body[2] - '0');
+                case '*':
+                    return GetValue(session, () => Ascii($"{IoLinkPins[body[1] - '0']}"));
                 case 'w':
                     return WriteUserDataBulk(session, body, false);
                 case '<':
@@ -798,6 +808,104 @@ namespace DeviceStandIn
             Array.Copy(source, offset, target, address, length);
             return Ack();
         }
+
+        #region IO-Link
+        /// <summary>The IO-Link device: its configuration, process data, data memory, indexed parameters and pins.</summary>
+        public byte[] IoLinkConfig = new byte[40], IoLinkProcessData = new byte[2000], IoLinkMemory = new byte[0x20000];
+        public readonly Dictionary<(int, int), byte[]> IoLinkParameters = new Dictionary<(int, int), byte[]> { [(0x10, 0)] = Encoding.ASCII.GetBytes("STAND-IN") };
+        public readonly int[] IoLinkPins = new int[10];
+
+        /// <summary>A wrapped transfer in progress: direction, address, length, bytes done, last TI bit.</summary>
+        private sealed class T_Wrap
+        {
+            public bool Write;
+            public int Address, Length, Position, Ti;
+        }
+
+        private T_Wrap wrap;
+        private byte wrapStatus;
+
+        /// <summary>X: D3 address, D3 length; phase 2 carries the data into the process data.</summary>
+        private byte[] IoLinkSyncWrite(T_Session session, byte[] body)
+        {
+            int address = Dec(body, 1, 3), length = Dec(body, 4, 3);
+            if (address + length > IoLinkProcessData.Length) return Nak('7');
+            session.Pending = next =>
+            {
+                if (next.Length - 1 != length) return Nak('4');
+                Array.Copy(next, 1, IoLinkProcessData, address, length);
+                if (address == 0 && length >= 6) WrapRound(length);
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>Y: D3 address, D3 length; phase 2 answers 06, D2 length and the process data.</summary>
+        private byte[] IoLinkSyncRead(T_Session session, byte[] body)
+        {
+            int address = Dec(body, 1, 3), length = Dec(body, 4, 3);
+            if (length > 99 || address + length > IoLinkProcessData.Length) return Nak('7');
+            session.Pending = next => WithBcc(Concat(new[] { ACK }, Ascii($"{length:D2}"), Slice(IoLinkProcessData, address, length)));
+            return Ack();
+        }
+
+        /// <summary>
+        /// The device's side of a wrapped transfer in the buffer at process data 0: byte 0 is the
+        /// control byte (bit 0 transfer on, TI 0x40 toggled by the client each round), the last
+        /// byte repeats it and the bytes between carry the data. A start buffer holds the
+        /// direction (1 read, 2 write), address and length (little-endian) in bytes 1 to 5. The
+        /// device answers each start or TI change by toggling TO (0x20) in the status byte that it
+        /// puts at process data 0; for a read it puts the next chunk behind it.
+        /// </summary>
+        private void WrapRound(int bufferLength)
+        {
+            byte[] pd = IoLinkProcessData;
+            int control = pd[0];
+            if ((control & 0x01) == 0)
+            {
+                wrap = null;
+                return;
+            }
+            if (wrap == null)
+                wrap = new T_Wrap { Write = pd[1] == 0x02, Address = pd[2] | pd[3] << 8, Length = pd[4] | pd[5] << 8, Ti = control & 0x40 };
+            else if ((control & 0x40) != wrap.Ti)
+            {
+                int n = Math.Min(bufferLength - 2, wrap.Length - wrap.Position);
+                if (wrap.Write) Array.Copy(pd, 1, IoLinkMemory, wrap.Address + wrap.Position, n);
+                wrap.Position += n;
+                wrap.Ti = control & 0x40;
+            }
+            else return;
+            if (!wrap.Write)
+                Array.Copy(IoLinkMemory, wrap.Address + wrap.Position, pd, 1, Math.Min(bufferLength - 2, wrap.Length - wrap.Position));
+            wrapStatus ^= 0x20;
+            pd[0] = wrapStatus;
+        }
+
+        /// <summary>e: X4 index, X4 subindex, D3 length; phase 2 carries the data.</summary>
+        private byte[] IoLinkAsyncWrite(T_Session session, byte[] body)
+        {
+            var key = (Convert.ToInt32(Encoding.ASCII.GetString(body, 1, 4), 16), Convert.ToInt32(Encoding.ASCII.GetString(body, 5, 4), 16));
+            int length = Dec(body, 9, 3);
+            if (length > 99) return Nak('7');
+            session.Pending = next =>
+            {
+                if (next.Length - 1 != length) return Nak('4');
+                IoLinkParameters[key] = Slice(next, 1, length);
+                return Ack();
+            };
+            return Ack();
+        }
+
+        /// <summary>i: X4 index, X4 subindex; phase 2 answers 06, D2 length and the data.</summary>
+        private byte[] IoLinkAsyncRead(T_Session session, byte[] body)
+        {
+            var key = (Convert.ToInt32(Encoding.ASCII.GetString(body, 1, 4), 16), Convert.ToInt32(Encoding.ASCII.GetString(body, 5, 4), 16));
+            if (!IoLinkParameters.TryGetValue(key, out byte[] value)) return Nak('i');
+            session.Pending = next => WithBcc(Concat(new[] { ACK }, Ascii($"{value.Length:D2}"), value));
+            return Ack();
+        }
+        #endregion IO-Link
 
         private static bool SameBytes(byte[] a, byte[] b) => a.AsSpan().SequenceEqual(b);
 
