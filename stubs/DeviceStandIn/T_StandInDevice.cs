@@ -118,9 +118,15 @@ namespace DeviceStandIn
         {
             commandListener?.Stop();
             dataListener?.Stop();
+            serial?.Dispose();
             lock (connections)
             {
-                foreach (Socket s in connections) s.Close();
+                foreach (Socket s in connections)
+                {
+                    // Shut down first, so the peer sees an orderly close (a zero-byte read).
+                    try { s.Shutdown(SocketShutdown.Both); } catch (SocketException) { }
+                    s.Close();
+                }
                 connections.Clear();
             }
         }
@@ -143,29 +149,25 @@ namespace DeviceStandIn
                 {
                     Socket socket = listener.AcceptSocket();
                     socket.NoDelay = true;
-                    lock (connections) { connections.Add(socket); own.Add(socket); Accepted++; OpenConnections++; }
-                    new Thread(() => Serve(socket, own)) { IsBackground = true }.Start();
+                    int sequence;
+                    lock (connections)
+                    {
+                        connections.Add(socket); own.Add(socket); sequence = ++Accepted; OpenConnections++;
+                        if (own != commandConnections) dataChannel = (sequence, reply => socket.Send(reply));
+                    }
+                    new Thread(() => Serve(socket, own, sequence)) { IsBackground = true }.Start();
                 }
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
         }
 
-        private void Serve(Socket socket, List<Socket> own)
+        private void Serve(Socket socket, List<Socket> own, int sequence)
         {
-            var session = new T_Session();
-            byte[] buffer = new byte[65536];
+            var session = new T_Session { Send = reply => socket.Send(reply), Sequence = sequence };
             try
             {
-                int n;
-                while ((n = socket.Receive(buffer)) > 0)
-                {
-                    byte[] frame = new byte[n];
-                    Array.Copy(buffer, frame, n);
-                    byte[] reply;
-                    lock (stateLock) { FramesReceived++; reply = Handle(session, frame); }
-                    if (reply != null) socket.Send(reply);
-                }
+                Loop(buffer => socket.Receive(buffer), session, own != commandConnections);
             }
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
@@ -173,11 +175,76 @@ namespace DeviceStandIn
             socket.Close();
         }
 
+        /// <summary>Serves the other end of a serial line (a pseudo-terminal) at path, as the device's serial port.</summary>
+        public void StartSerial(string path)
+        {
+            serial = new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 0);
+            var session = new T_Session { Send = reply => { serial.Write(reply, 0, reply.Length); serial.Flush(); } };
+            new Thread(() =>
+            {
+                try { Loop(buffer => serial.Read(buffer, 0, buffer.Length), session, false); }
+                catch (IOException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        private FileStream serial;
+
+        /// <summary>Each read is one frame; a data-channel frame is the data of an out-of-band universal write.</summary>
+        private void Loop(Func<byte[], int> receive, T_Session session, bool dataChannel)
+        {
+            byte[] buffer = new byte[65536];
+            int n;
+            while ((n = receive(buffer)) > 0)
+            {
+                byte[] frame = Slice(buffer, 0, n);
+                byte[] reply = null;
+                lock (stateLock)
+                {
+                    FramesReceived++;
+                    if (!dataChannel) reply = Handle(session, frame);
+                    else if (outOfBandWrite != null) { outOfBandWrite(frame); outOfBandWrite = null; }
+                }
+                if (reply != null) session.Send(reply);
+            }
+        }
+
         /// <summary>What a connection remembers between the phases of one command.</summary>
         private sealed class T_Session
         {
             /// <summary>Takes the next phase's frame (from its 02 on, BCC removed).</summary>
             public Func<byte[], byte[]> Pending;
+
+            /// <summary>Takes the next frame as it came, with no BCC: the data of a universal write.</summary>
+            public Func<byte[], byte[]> RawPending;
+
+            public Action<byte[]> Send;
+
+            /// <summary>The order in which the connection was accepted.</summary>
+            public int Sequence;
+        }
+
+        /// <summary>The latest data-channel connection; what takes the data of an out-of-band write.</summary>
+        private (int Sequence, Action<byte[]> Send) dataChannel;
+        private Action<byte[]> outOfBandWrite;
+
+        /// <summary>
+        /// Sends on the data channel that the session's client opened after its command
+        /// connection, waiting a little for its accept; false when there is none.
+        /// </summary>
+        private bool SendOnDataChannel(T_Session session, byte[] data)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                lock (connections)
+                    if (dataChannel.Sequence > session.Sequence)
+                    {
+                        dataChannel.Send(data);
+                        return true;
+                    }
+                Thread.Sleep(10);
+            }
+            return false;
         }
 
         #region framing
@@ -215,10 +282,12 @@ namespace DeviceStandIn
 
         private byte[] Handle(T_Session session, byte[] frame)
         {
-            Func<byte[], byte[]> pending = session.Pending;
-            session.Pending = null;
+            Func<byte[], byte[]> pending = session.Pending, raw = session.RawPending;
+            session.Pending = session.RawPending = null;
             try
             {
+                if (raw != null) return raw(frame);
+
                 // A lone STX asks for the next phase of a read; it carries no BCC.
                 if (frame.Length == 1 && frame[0] == STX)
                     return pending != null ? pending(frame) : Nak('7');
@@ -335,6 +404,8 @@ namespace DeviceStandIn
                     return SetValue(session, () => IoLinkPins[body[1] - '0'] = body[2] - '0');
                 case '*':
                     return GetValue(session, () => Ascii($"{IoLinkPins[body[1] - '0']}"));
+                case '-':
+                    return Universal(session, body);
                 case 'w':
                     return WriteUserDataBulk(session, body, false);
                 case '<':
@@ -807,6 +878,52 @@ namespace DeviceStandIn
         {
             Array.Copy(source, offset, target, address, length);
             return Ack();
+        }
+
+        /// <summary>
+        /// Universal commands: '-', L (list) / R (read) / W (write), head, D3 count, channel ('1'
+        /// out of band: the data goes on the data channel), acknowledge F, A or N. In band the
+        /// reply is raw: [06 '0'] data [FULL: 04 (list: D3 count) BCC]. A write takes its data
+        /// in the next frame (on the data channel when out of band) and stores it as the tag's
+        /// text, 0-terminated, at user address 0; FULL acknowledges it. A read returns that text,
+        /// a list the EPCs of the head's tags in hex, one a line.
+        /// </summary>
+        private byte[] Universal(T_Session session, byte[] body)
+        {
+            int head = body[2] - '0', count = Dec(body, 3, 3);
+            bool outOfBand = body[6] == '1';
+            char ack = (char)body[7];
+            byte[] refuse = ack == 'N' ? null : Nak('1');
+            if (head < 1 || head > 4) return ack == 'N' ? null : Nak('7');
+            T_StandInTag tag = Heads[head].Tag;
+            byte[] data;
+            switch ((char)body[1])
+            {
+                case 'W':
+                    if (tag == null) return refuse;
+                    Func<byte[], byte[]> write = text =>
+                    {
+                        byte[] reply = Store(tag, 0, Concat(text, new byte[1]), 0, text.Length + 1);
+                        return ack == 'F' || reply[0] == NAK ? reply : null;
+                    };
+                    if (outOfBand) outOfBandWrite = text => { byte[] reply = write(text); if (reply != null) session.Send(reply); };
+                    else session.RawPending = write;
+                    return ack == 'N' ? null : Ack();
+                case 'R':
+                    if (tag == null) return refuse;
+                    data = tag.User.TakeWhile(b => b != 0).ToArray();
+                    break;
+                case 'L':
+                    data = Ascii(string.Join("\r\n", Heads[head].Tags.Take(count).Select(t => Convert.ToHexString(t.Epc))));
+                    break;
+                default:
+                    return Nak('7');
+            }
+            if (outOfBand && SendOnDataChannel(session, data))
+                return ack == 'N' ? null : Ack();
+            if (ack == 'N') return data;
+            if (ack == 'A') return Concat(Ack(), data);
+            return WithBcc(Concat(Ack(), data, new[] { EOT }, body[1] == 'L' ? Ascii($"{Math.Min(count, Heads[head].Tags.Count):D3}") : new byte[0]));
         }
 
         #region IO-Link

@@ -237,9 +237,10 @@ namespace BIS_V_TCPIP_DLL.Communication
                         T_TraceClient.TraceMessDateTime(TraceEventType.Information, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "OnDataReceived", "", "0 bytes arrived!");
                         // The counter was just incremented, so the first zero-byte read raises
                         // Disconnected. A zero-byte result is how a stream socket reports that the
-                        // peer closed. The receive is still re-armed below.
+                        // peer closed, so no new receive is armed after it.
                         if (Zerobyte_event_counter >= 1 && Connection_Event != null)
                             Connection_Event(null, new EArg_ConnectionState(ENum_ConnectionState.Disconnected));
+                        return;
                     }
 
                 } // try
@@ -335,9 +336,10 @@ namespace BIS_V_TCPIP_DLL.Communication
                         Zerobyte_event_counter_sep++;
                         T_TraceClient.TraceMessDateTime(TraceEventType.Information, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "OnDataReceived_SepChannel", "", "0 bytes arrived!");
                         // Same rule as the command channel. The first zero-byte read on the data
-                        // socket raises the shared Disconnected event.
+                        // socket raises the shared Disconnected event, and no new receive follows.
                         if (Zerobyte_event_counter_sep >= 1 && Connection_Event != null)
                             Connection_Event(null, new EArg_ConnectionState(ENum_ConnectionState.Disconnected));
+                        return;
                     }
 
                 } // try
