@@ -61,7 +61,7 @@ namespace DeviceStandIn
     /// Serves the command port (and port+10, the data channel) on 127.0.0.1. Each read from a
     /// connection is one request frame and is answered by one write.
     /// </summary>
-    public sealed partial class T_StandInDevice : IDisposable
+    public sealed class T_StandInDevice : IDisposable
     {
         public const int USER_MEMORY_SIZE = 2048;
         public const int PACKET_SIZE = 128;
