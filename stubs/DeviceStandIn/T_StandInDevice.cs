@@ -158,8 +158,10 @@ namespace DeviceStandIn
                     new Thread(() => Serve(socket, own, sequence)) { IsBackground = true }.Start();
                 }
             }
+            // Dispose stops the listener, also before the first accept: that ends the loop.
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
         }
 
         private void Serve(Socket socket, List<Socket> own, int sequence)
