@@ -274,6 +274,9 @@ namespace DeviceStandIn
         private static int Dec(byte[] body, int offset, int length) =>
             int.Parse(Encoding.ASCII.GetString(body, offset, length));
 
+        private static int Hex(byte[] body, int offset, int length) =>
+            Convert.ToInt32(Encoding.ASCII.GetString(body, offset, length), 16);
+
         private static byte[] Concat(params byte[][] parts)
         {
             var ms = new MemoryStream();
@@ -466,17 +469,30 @@ namespace DeviceStandIn
         {
             byte[] nak = CheckHeader(body, 1, out T_StandInTag tag, out int address, out int length);
             if (nak != null) return nak;
-            int count = Math.Max(1, (length + PACKET_SIZE - 1) / PACKET_SIZE), index = 0;
-            Func<byte[], byte[]> packet = null;
-            packet = next =>
+            int count = Math.Max(1, (length + PACKET_SIZE - 1) / PACKET_SIZE);
+            ArmPackets(session, count, (index, marker) =>
             {
-                int offset = index * PACKET_SIZE, n = Math.Min(PACKET_SIZE, length - offset);
-                index++;
-                if (index < count) session.Pending = packet;
-                return WithBcc(Concat(new[] { index < count ? ACK : EOT }, Ascii($"{count:D3}{index:D3}{n:D6}"), Slice(tag.User, address + offset, n)));
-            };
-            session.Pending = packet;
+                int offset = (index - 1) * PACKET_SIZE, n = Math.Min(PACKET_SIZE, length - offset);
+                return Concat(new[] { marker }, Ascii($"{count:D3}{index:D3}{n:D6}"), Slice(tag.User, address + offset, n));
+            });
             return Ack();
+        }
+
+        /// <summary>
+        /// Arms one packet for each 02 that follows: packet(index from 1, marker 06 while more
+        /// follow and 04 for the last) gives its bytes, which go out with a BCC.
+        /// </summary>
+        private static void ArmPackets(T_Session session, int count, Func<int, byte, byte[]> packet)
+        {
+            int index = 0;
+            Func<byte[], byte[]> next = null;
+            next = frame =>
+            {
+                index++;
+                if (index < count) session.Pending = next;
+                return WithBcc(packet(index, index < count ? ACK : EOT));
+            };
+            session.Pending = next;
         }
 
         /// <summary>Ext writes (F, InitCRCExt &): each phase 2 frame is STX, D6 count and that many bytes.</summary>
@@ -657,12 +673,11 @@ namespace DeviceStandIn
             List<T_StandInTag> tags = Heads[head].Tags.GetRange(0, Math.Min(Heads[head].Tags.Count, Dec(body, 3, 3)));
             if (tags.Count == 0) return Nak('1');
             int block = tags.Max(t => (epc ? t.Epc : t.Tid).Length) + 1;
-            int packets = (tags.Count + TAGS_PER_PACKET - 1) / TAGS_PER_PACKET, index = 0;
-            Func<byte[], byte[]> packet = null;
-            packet = next =>
+            int packets = (tags.Count + TAGS_PER_PACKET - 1) / TAGS_PER_PACKET;
+            ArmPackets(session, packets, (index, marker) =>
             {
                 var records = new MemoryStream();
-                foreach (T_StandInTag tag in tags.Skip(index * TAGS_PER_PACKET).Take(TAGS_PER_PACKET))
+                foreach (T_StandInTag tag in tags.Skip((index - 1) * TAGS_PER_PACKET).Take(TAGS_PER_PACKET))
                 {
                     byte[] id = epc ? tag.Epc : tag.Tid, field = new byte[block];
                     field[0] = (byte)id.Length;
@@ -672,13 +687,9 @@ namespace DeviceStandIn
                         records.Write(Concat(new byte[] { (byte)(tag.Epc.Length / 2 << 3), 0, 0, 0, 0, 0 },
                             Ascii($"{Heads[head].RssiL:D3}{(long)(DateTime.UtcNow - started).TotalMilliseconds % 1000000000:D9}")));
                 }
-                index++;
-                if (index < packets) session.Pending = packet;
                 byte[] data = records.ToArray();
-                return WithBcc(Concat(new[] { index < packets ? ACK : EOT }, ext ? new byte[0] : new[] { body[1] },
-                    Ascii($"{packets:D3}{index:D3}{data.Length:D6}"), data));
-            };
-            session.Pending = packet;
+                return Concat(new[] { marker }, ext ? new byte[0] : new[] { body[1] }, Ascii($"{packets:D3}{index:D3}{data.Length:D6}"), data);
+            });
             return WithBcc(Concat(new[] { ACK, body[1], body[2] }, Ascii($"{tags.Count:D3}{block:D2}")));
         }
 
@@ -752,16 +763,12 @@ namespace DeviceStandIn
             if (nak != null) return nak;
             int idLength = ext ? tags[0].Epc.Length : 0;
             byte[] all = Concat(tags.Select(t => Concat(ext ? t.Epc : new byte[0], Slice(t.User, address, length))).ToArray());
-            int packets = Math.Max(1, (all.Length + BULK_PACKET_SIZE - 1) / BULK_PACKET_SIZE), index = 0;
-            Func<byte[], byte[]> packet = null;
-            packet = next =>
+            int packets = Math.Max(1, (all.Length + BULK_PACKET_SIZE - 1) / BULK_PACKET_SIZE);
+            ArmPackets(session, packets, (index, marker) =>
             {
-                byte[] data = all.Skip(index * BULK_PACKET_SIZE).Take(BULK_PACKET_SIZE).ToArray();
-                index++;
-                if (index < packets) session.Pending = packet;
-                return WithBcc(Concat(new[] { index < packets ? ACK : EOT, body[1] }, Ascii($"{packets:D3}{index:D3}{data.Length:D4}"), data));
-            };
-            session.Pending = packet;
+                byte[] data = all.Skip((index - 1) * BULK_PACKET_SIZE).Take(BULK_PACKET_SIZE).ToArray();
+                return Concat(new[] { marker, body[1] }, Ascii($"{packets:D3}{index:D3}{data.Length:D4}"), data);
+            });
             return WithBcc(Concat(new[] { ACK, body[1] }, Ascii($"{tags.Count:D3}"), ext ? new[] { (byte)idLength, (byte)'0' } : new byte[0], Ascii($"{all.Length:D6}")));
         }
 
@@ -798,7 +805,7 @@ namespace DeviceStandIn
         /// <summary>G: head, X4 ID; answers 06 '0' head D2 length X4 ID data.</summary>
         private byte[] ReadParameter(byte[] body)
         {
-            int head = body[1] - '0', id = Convert.ToInt32(Encoding.ASCII.GetString(body, 2, 4), 16);
+            int head = body[1] - '0', id = Hex(body, 2, 4);
             if (head < 1 || head > 4) return Nak('7');
             if (!Heads[head].Parameters.TryGetValue(id, out byte[] value)) return Nak('i');
             return WithBcc(Concat(new[] { ACK, (byte)'0', body[1] }, Ascii($"{value.Length:D2}{id:X4}"), value));
@@ -807,7 +814,7 @@ namespace DeviceStandIn
         /// <summary>E: head, D2 length, X4 ID, data. Writing 0x1007 logs in: a wrong account logs out.</summary>
         private byte[] WriteParameter(byte[] body)
         {
-            int head = body[1] - '0', length = Dec(body, 2, 2), id = Convert.ToInt32(Encoding.ASCII.GetString(body, 4, 4), 16);
+            int head = body[1] - '0', length = Dec(body, 2, 2), id = Hex(body, 4, 4);
             if (head < 1 || head > 4 || body.Length != 8 + length) return Nak('7');
             if (!Heads[head].Parameters.ContainsKey(id)) return Nak('i');
             byte[] value = Slice(body, 8, length);
@@ -1004,7 +1011,7 @@ namespace DeviceStandIn
         /// <summary>e: X4 index, X4 subindex, D3 length; phase 2 carries the data.</summary>
         private byte[] IoLinkAsyncWrite(T_Session session, byte[] body)
         {
-            var key = (Convert.ToInt32(Encoding.ASCII.GetString(body, 1, 4), 16), Convert.ToInt32(Encoding.ASCII.GetString(body, 5, 4), 16));
+            var key = (Hex(body, 1, 4), Hex(body, 5, 4));
             int length = Dec(body, 9, 3);
             if (length > 99) return Nak('7');
             session.Pending = next =>
@@ -1019,7 +1026,7 @@ namespace DeviceStandIn
         /// <summary>i: X4 index, X4 subindex; phase 2 answers 06, D2 length and the data.</summary>
         private byte[] IoLinkAsyncRead(T_Session session, byte[] body)
         {
-            var key = (Convert.ToInt32(Encoding.ASCII.GetString(body, 1, 4), 16), Convert.ToInt32(Encoding.ASCII.GetString(body, 5, 4), 16));
+            var key = (Hex(body, 1, 4), Hex(body, 5, 4));
             if (!IoLinkParameters.TryGetValue(key, out byte[] value)) return Nak('i');
             session.Pending = next => WithBcc(Concat(new[] { ACK }, Ascii($"{value.Length:D2}"), value));
             return Ack();
