@@ -4832,9 +4832,8 @@ namespace BIS_V_TCPIP_DLL
                 System.Buffer.BlockCopy(Encoding.ASCII.GetBytes(pw_str), 0, login_ba, uname_length, pw_length);
             }
 
-            // The write goes to Current_BIS_V_Head, while the read-back below uses headnum. The
-            // two must refer to the same head for the comparison to mean anything.
-            WriteParameter(this.SharedPool_obj.Current_BIS_V_Head, 4103u, ref login_ba);
+            // The write and the read-back below both go to headnum, so the comparison means something.
+            WriteParameter(headnum, 4103u, ref login_ba);
 
             String curr_uname_str = UHF_Get_UserName(headnum);
 

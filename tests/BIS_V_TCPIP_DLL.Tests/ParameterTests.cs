@@ -62,14 +62,16 @@ namespace BIS_V_TCPIP_DLL.Tests
         [Fact]
         public void UHF_Login_AcceptsTheAccount_RefusesAWrongPassword_LogoutGoesBackToUser()
         {
-            Assert.True(controller.UHF_Login(1, "admin", "admin"));
-            Assert.Equal("admin", controller.UHF_Get_UserName(1));
-
-            Assert.False(controller.UHF_Login(1, "expert", "wrong"));
-            Assert.Equal("", controller.UHF_Get_UserName(1));
-
-            Assert.True(controller.UHF_Logout(1));
+            // Head 1 stays the current head: the login goes to the head it is given.
+            Assert.True(controller.UHF_Login(3, "admin", "admin"));
+            Assert.Equal("admin", controller.UHF_Get_UserName(3));
             Assert.Equal("user", controller.UHF_Get_UserName(1));
+
+            Assert.False(controller.UHF_Login(3, "expert", "wrong"));
+            Assert.Equal("", controller.UHF_Get_UserName(3));
+
+            Assert.True(controller.UHF_Logout(3));
+            Assert.Equal("user", controller.UHF_Get_UserName(3));
         }
 
         [Fact]
