@@ -47,6 +47,7 @@ namespace BIS_V_TCPIP_DLL.Tests
             Assert.All(list.Tags, t => Assert.Equal(new byte[] { 6 << 3, 0 }, t.PC_ba));
             Assert.All(list.Tags, t => Assert.Equal(Bytes("042"), t.RSSI_ba));
             Assert.All(list.Tags, t => Assert.Equal(9, t.TimeStamp_ba.Length));
+            Assert.All(list.Tags, t => Assert.Equal(2, t.Head));
         }
 
         [Fact]

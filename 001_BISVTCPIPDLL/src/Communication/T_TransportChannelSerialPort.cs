@@ -139,17 +139,18 @@ namespace BIS_V_TCPIP_DLL.Communication
             }
             catch (Exception ex)
             {
-				// The exception is traced but not passed on: ex_obj stays null, so listeners
-				// cannot tell that this read failed.
+				// The exception is traced and passed on in ex_obj, so listeners can tell that this
+				// read failed.
 				T_TraceClient.TraceMessDateTime(TraceEventType.Warning, GetType().ToString(), "OnDataReceived", "", ex.Message);
+				ex_obj = ex;
             }
             finally
             {
 				// raise event, only if data were received
 				if (receiveCount > 0)
 				{
-					// Runs even after an exception once receiveCount is above zero, so temp_buffer
-					// may be only partly filled or still null.
+					// Runs even after an exception once receiveCount is above zero; ex_obj then
+					// tells that temp_buffer may be only partly filled or still null.
 					RaiseBytesReceived(ex_obj, temp_buffer);
 				}
 				else

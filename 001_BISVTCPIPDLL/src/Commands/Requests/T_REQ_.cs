@@ -35,9 +35,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 				return _phaseIndex;
 			}
 			set {
-				// The check reads the current index, not the new value, so one setter call can
-				// move the index past PhaseCount and only the next call throws.
-				if (_phaseIndex > PhaseCount) {
+				// The new value is checked: one past PhaseCount, where the last phase leaves it, is
+				// allowed, and setting it back to 1 works.
+				if (value > PhaseCount + 1) {
 					throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
 				}
 				_phaseIndex = value;

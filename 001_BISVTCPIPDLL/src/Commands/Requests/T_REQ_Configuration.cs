@@ -39,10 +39,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set 
             {
-                // The guard tests the current value, not the incoming one. So assigning any value
-                // works while _phaseIndex is 1 or 2, including 3 or 0. The throw only happens once
-                // _phaseIndex has already gone past PhaseCount.
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                // The guard tests the incoming value. One past PhaseCount, where the last phase
+                // leaves it, is allowed; a higher value throws.
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -75,8 +74,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 
         /// <summary>
         /// Resets the request so it can be sent again. Phase 1 is rewritten and ProtocolDone is
-        /// cleared. Since _phaseIndex is at most 2 after a normal send, the setter guard lets this
-        /// through.
+        /// cleared. The setter guard tests the new value, so this works after any send.
         /// </summary>
         public void InitClass()
         {
@@ -276,7 +274,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -465,7 +463,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -646,7 +644,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -825,7 +823,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -1124,7 +1122,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                if (_phaseIndex > PhaseCount) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
+                if (value > PhaseCount + 1) { throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!"); }
                 _phaseIndex = value;
             }
         }
@@ -1182,10 +1180,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             // and length went out in the first. If UserData_Bytes was never set, or was only ever
             // assigned null or empty, nothing follows the 2.
             if (UserData_Bytes != default(byte[]) && UserData_Bytes.Length != 0) stream.Write(UserData_Bytes, 0, UserData_Bytes.Length);
-            // This moves PhaseIndex from 2 to 3. The guard in the PhaseIndex setter checks the old
-            // value (2), so this assignment goes through. A later WriteBytes then reaches the
-            // default case and throws Ex_ElnovexProtocol, unless InitClass resets the phase
-            // first.
+            // This moves PhaseIndex from 2 to 3, which the setter guard allows. A later WriteBytes
+            // then reaches the default case and throws Ex_ElnovexProtocol, unless InitClass resets
+            // the phase first.
             PhaseIndex++;
             ProtocolDone = true;
         }

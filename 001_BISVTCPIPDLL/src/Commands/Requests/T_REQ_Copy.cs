@@ -57,9 +57,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 
             set
             {
-                // The check looks at the current index, not the new value, so moving from phase 2
-                // to 3 is accepted and the next WriteBytes throws instead.
-                if (_phaseIndex > PhaseCount)
+                // The check looks at the new value, so moving from phase 2 to 3 is accepted, the
+                // next WriteBytes throws, and InitClass can set it back to 1.
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
                 }

@@ -134,14 +134,15 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
 
         /// <summary>
-        /// This neither advances the phase nor sets ProtocolDone, so repeated calls keep sending
-        /// STX.
+        /// This does not advance the phase, so repeated calls keep sending STX, one for each
+        /// packet the caller asks for; once it has been sent the request is done.
         /// </summary>
         void WriteBytes02( Stream stream)
         {
             // STX
             byte[] buf = new byte[1] { 0x02 };
             stream.Write(buf, 0, buf.Length);
+            ProtocolDone = true;
         }
 
     }

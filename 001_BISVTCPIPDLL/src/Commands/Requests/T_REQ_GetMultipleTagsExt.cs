@@ -147,6 +147,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 		{
 			byte[] b = new byte[] { 0x02 };		//get STX
 			stream.Write(b, 0, b.Length);
+			ProtocolDone = true;
 		}
 	}
 }

@@ -101,6 +101,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 		{
 			byte[] b = new byte[] { 0x02 };		//get STX
 			stream.Write(b, 0, b.Length);
+			{ int i = PhaseIndex; PhaseIndex = i + 1; }
+			ProtocolDone = true;
 		}
 
 		public override string ToString()

@@ -29,7 +29,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 			get { return _phaseIndex; }
 			set
 			{
-				if (_phaseIndex > PhaseCount)
+				if (value > PhaseCount + 1)
 					throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
 
 				_phaseIndex = value;

@@ -120,13 +120,11 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 			stream.Write(b, 0, 1);
 			PhaseIndex++;
 		}
-		/// <summary>
-		/// Unlike the other phase-2 writers, this one leaves the phase index and ProtocolDone
-		/// unchanged, so every later call resends 0x02.
-		/// </summary>
 		void WriteBytes02(Stream stream) {
 			Byte[] b = new byte[1] { 0x02 };
 			stream.Write(b, 0, b.Length);
+			PhaseIndex++;
+			ProtocolDone = true;
 		}
 		#endregion
 	}

@@ -55,7 +55,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 
             set
             {
-                if (_phaseIndex > PhaseCount)
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
                 }

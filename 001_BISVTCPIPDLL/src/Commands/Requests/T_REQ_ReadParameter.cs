@@ -98,6 +98,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             stream.Write(buf, 0, buf.Length);
             //  Next phase
             PhaseIndex++;
+            ProtocolDone = true;
         }
 
         public override string ToString()

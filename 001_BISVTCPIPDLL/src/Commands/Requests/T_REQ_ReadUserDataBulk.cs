@@ -143,8 +143,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             byteArray = System.Text.Encoding.ASCII.GetBytes(this.UserData_Length.ToString("D6"));
             stream.Write(byteArray, 0, byteArray.Length);
 
-            // Subset has no fixed width and must be set, or nothing is sent for it.
-            byteArray = System.Text.Encoding.ASCII.GetBytes(this.Subset);
+            // Subset has no fixed width and null sends nothing for it.
+            byteArray = System.Text.Encoding.ASCII.GetBytes(this.Subset ?? "");
             stream.Write(byteArray, 0, byteArray.Length);
 
             // Three digits, e.g. 12 becomes "012"; 1000 or more widens the field.

@@ -11,7 +11,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
     /// </summary>
     /// <remarks>
     /// <para>
-    /// Only one phase contained. Use the most down layers for sending bytes and receiving bytes to write/contain all bytes for corresponding phase.
+    /// Two phases: the request and the client confirmation. Use the most down layers for sending bytes and receiving bytes to write/contain all bytes for corresponding phase.
     /// </para>
     /// <para>
     /// Link read tag data/user data to protocol: <seealso cref="T_PROTOCOL_UHF_ReadSelection"/>
@@ -38,12 +38,11 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         #region Implementation of BASE ABSTRACT FUNCTIONS and PROPERTIES
         internal override int PhaseCount
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         /// <summary>
-        /// PhaseCount says 1, but WriteBytes also handles phase 2, the client confirmation sent
-        /// after the head replies.
+        /// Phase 2 is the client confirmation sent after the head replies.
         /// </summary>
         internal override int PhaseIndex
         {
@@ -53,9 +52,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                // The guard compares the current index, so moving from 2 to 3 after the
-                // confirmation throws.
-                if(_phaseIndex > this.PhaseCount)
+                // The guard compares the new value, so moving from 2 to 3 after the
+                // confirmation passes.
+                if(value > this.PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + this.PhaseCount.ToString() + " phase!");
                 }

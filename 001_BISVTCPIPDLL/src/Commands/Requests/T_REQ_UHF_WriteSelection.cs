@@ -59,9 +59,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                // The check reads the current index, not the new value, so once the index is past
-                // PhaseCount even a reset to 1 throws.
-                if(_phaseIndex > this.PhaseCount)
+                // The check reads the new value, so a reset to 1 works once the index is past
+                // PhaseCount.
+                if(value > this.PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + this.PhaseCount.ToString() + " phase!");
                 }
@@ -186,8 +186,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         #endregion
 
         /// <summary>
-        /// Call this before reusing an instance; after a send the index is past PhaseCount and,
-        /// because of the setter check, this reset throws.
+        /// Call this before reusing an instance; after a send the index is past PhaseCount.
         /// </summary>
         public void InitClass()
         {

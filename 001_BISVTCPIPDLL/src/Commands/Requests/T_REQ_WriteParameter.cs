@@ -22,9 +22,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                // The guard tests the old index. It only throws once the index is already past
-                // PhaseCount, so the 1 to 2 step after phase 1 passes.
-                if (_phaseIndex > PhaseCount)
+                // The guard tests the new value. The 1 to 2 step after phase 1 passes, and so does
+                // the reset to 1 in InitClass.
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount + " phase!");
                 }

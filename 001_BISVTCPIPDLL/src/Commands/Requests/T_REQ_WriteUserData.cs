@@ -21,9 +21,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                // The guard tests the old index. It throws only once both phases are done and the
-                // index is already 3.
-                if (_phaseIndex > PhaseCount)
+                // The guard tests the new value. It allows 3, where both phases leave it, and the
+                // reset to 1.
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount + " phase!");
                 }

@@ -55,7 +55,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 
             set
             {
-                if (_phaseIndex > PhaseCount)
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
                 }
@@ -185,7 +185,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             stream.Write(byteArray, 0, byteArray.Length);
 
             // Subset is written as given with no fixed width; null gives no bytes for this field.
-            byteArray = System.Text.Encoding.ASCII.GetBytes(this.Subset);
+            byteArray = System.Text.Encoding.ASCII.GetBytes(this.Subset ?? "");
             stream.Write(byteArray, 0, byteArray.Length);
 
             // "D3" pads to three digits, e.g. 5 becomes "005".

@@ -38,7 +38,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 				return _phaseIndex;
 			}
 			set {
-				if (_phaseIndex > PhaseCount) {
+				if (value > PhaseCount + 1) {
 					throw new NotImplementedException("This command contains only " + PhaseCount.ToString() + " phase!");
 				}
 				_phaseIndex = value;
@@ -195,7 +195,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 		}
 		/// <summary>
 		/// The length sent here comes from the array, not from UserData_Length, so the two can
-		/// disagree. This method leaves the phase index and ProtocolDone unchanged.
+		/// disagree. This method leaves the phase index unchanged, so the caller can send it again
+		/// for each reply, and marks the request done.
 		/// </summary>
 		void WriteBytes02(Stream stream) {
 			Byte[] b = new byte[1] { 0x02 };
@@ -205,6 +206,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 			stream.Write(b, 0, b.Length);
 			// UserData_Bytes must be set first, or this line throws a NullReferenceException.
 			stream.Write(this.UserData_Bytes, 0, this.UserData_Bytes.Length);
+			ProtocolDone = true;
 		}
 		#endregion
 	}

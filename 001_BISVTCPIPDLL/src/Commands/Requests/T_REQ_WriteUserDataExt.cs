@@ -21,9 +21,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
             }
             set
             {
-                // The guard tests the old index. The step from 2 to 3 after the last packet
-                // passes, but any later set throws.
-                if (_phaseIndex > PhaseCount)
+                // The guard tests the new value. The step from 2 to 3 after the last packet
+                // passes, and so does the reset to 1.
+                if (value > PhaseCount + 1)
                 {
                     throw new NotImplementedException("This command contains only " + PhaseCount + " phase!");
                 }

@@ -17,8 +17,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
     class T_RESP_ReadUserDataExt : IF_ByteArraySerializable, IF_Response
     {
         /// <summary>
-        /// Set when a packet starts with EOT. InitClass does not clear it, so it stays true for
-        /// later exchanges on the same instance.
+        /// Set when a packet starts with EOT. InitClass clears it for the next exchange.
         /// </summary>
         private Boolean IsEOT;
 
@@ -116,6 +115,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         public void InitClass()
         {
             ProtocolDone = false;
+            IsEOT = false;
             // Clears the collected data so that a new exchange does not add to the old one.
             _data = new Byte[0];
         }

@@ -167,6 +167,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         {
             ProtokolPhase = 1;
             ProtocolDone = false;
+            IsEOT = false;
             if (_tags != null && _tags.Count > 0)
                 _tags.Clear();
             IsEPC = false;

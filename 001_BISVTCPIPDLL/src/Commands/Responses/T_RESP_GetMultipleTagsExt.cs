@@ -138,6 +138,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
     {
       this.ProtokolPhase = 1;
       this.ProtocolDone = false;
+      this.IsEOT = false;
       this._tags.Clear();
       this.IsEPC = false;
       this.IDType = "";
@@ -156,6 +157,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         {
           var rhf = (T_RESP_GetMultipleTagsExt)this._responseInstance;
           this.ProtokolPhase = rhf.ProtokolPhase;
+          this.HeadIndex = rhf.HeadIndex;
           this.IsEOT = rhf.IsEOT;
           this.TagPerPacket_i = rhf.TagPerPacket_i;
           this.ProtocolDone = rhf.ProtocolDone;
@@ -315,6 +317,15 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         this.IsEOT = true;
       else if (d1[0] == (byte)T_SharedPoolDLL.ACK)
         this.IsAck = true;
+      else
+      {
+        // A NAK carries only its status byte; '1' ends the list without an error.
+        stream.Read(d1, 0, d1.Length);
+        this.Statusnumber = (char)d1[0];
+        this.Status_str = T_SharedPoolDLL.GetErrMess_007 (this.Statusnumber);
+        this.ProtocolDone = true;
+        return;
+      }
 
       // Number of Packets
       d1 = new byte[3];
@@ -334,9 +345,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       s = Encoding.ASCII.GetString(d1);
       Int32.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out this._currentDataLength);
 
-      // Each tag record is taken as NumberOfBytes plus 2 bytes; e.g. data length 60 with 12 ID
-      // bytes gives 4 tags.
-      this.TagPerPacket_i = this.CurrentDataLength / (this.NumberOfBytes + 2);
+      // Each tag record is NumberOfBytes plus 20 bytes (count, a spare byte, PC, XP1, XP2, RSSI
+      // and timestamp); e.g. data length 96 with 12 ID bytes gives 3 tags.
+      this.TagPerPacket_i = this.CurrentDataLength / (this.NumberOfBytes + 20);
 
       string s01 = "Head Index: " + this.HeadIndex.ToString();
       s01 = s01 + "|PacketIndex/Number of packets: " + 

@@ -101,6 +101,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         {
             ProtokolPhase = 1;
             ProtocolDone = false;
+            IsEOT = false;
         }
 
         #endregion

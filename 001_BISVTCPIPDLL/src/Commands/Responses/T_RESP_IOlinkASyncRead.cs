@@ -130,7 +130,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
 
 
-            // Two bytes are read at once; the first is ACK or the status code.
+            // Two bytes are read at once; the first is ACK or NAK, the second the status code.
             byte[] d1 = new byte[2];
 
 
@@ -140,8 +140,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             if (d1[0] == (byte)T_SharedPoolDLL.ACK)
                 this.IsAck = true;
 
-            // Set even on ACK, so Statusnumber then holds the ACK byte.
-            Statusnumber = (char)d1[0];
+            // Set even on ACK, from the status byte after the ACK or NAK.
+            Statusnumber = (char)d1[1];
             Status_str = T_SharedPoolDLL.GetErrMess_007(Statusnumber);
 
 

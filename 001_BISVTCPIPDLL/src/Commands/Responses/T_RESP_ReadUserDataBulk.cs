@@ -131,13 +131,14 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
 
         /// <summary>
-        /// Puts the object back to phase 1 with an empty buffer. IsEOT, IsAck and the packet
-        /// counters are not reset here.
+        /// Puts the object back to phase 1 with an empty buffer and clears IsEOT. IsAck and the
+        /// packet counters are not reset here.
         /// </summary>
         public void InitClass()
         {
             this.ProtokolPhase = 1;
             this.ProtocolDone = false;
+            this.IsEOT = false;
             this.HeadIndex = 0;
             this.NumberOfTags = 0;
             this.NumberOfBytes = 0;
@@ -268,7 +269,15 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             }
             myTraceString += "IsAck: " + this.IsAck.ToString() + ", IsEOT: " + this.IsEOT.ToString();
-
+            // On a negative reply the next byte is the status number, and no packet follows.
+            if ((!this.IsAck) && (!this.IsEOT))
+            {
+                stream.Read(bytes_ba, 0, bytes_ba.Length);
+                this.Statusnumber = (char)bytes_ba[0];
+                this.Status_str = T_SharedPoolDLL.GetErrMess_007(this.Statusnumber);
+                this.ProtocolDone = true;
+                return;
+            }
 
             bytes_ba = new byte[1]; //Head Index
             stream.Read(bytes_ba, 0, bytes_ba.Length);

@@ -124,6 +124,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
     {
       this.ProtokolPhase = 1;
       this.ProtocolDone = false;
+      this.IsEOT = false;
       HeadIndex = 0;
       NumberOfTags = 0;
       NumberOfBytes = 0;
@@ -313,6 +314,16 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         this.IsAck = true;
 
       s += ("IsAck: " + this.IsAck.ToString() + ", IsEOT: " + this.IsEOT.ToString());
+
+      // A NAK carries only its status byte; NAK_Observer then throws with it.
+      if (!this.IsAck && !this.IsEOT)
+      {
+        stream.Read (b, 0, b.Length);
+        this.Statusnumber = (char)b[0];
+        this.Status_str = T_SharedPoolDLL.GetErrMess_007 (this.Statusnumber);
+        this.ProtocolDone = true;
+        return;
+      }
 
       // HeadIndex
       b = new byte[1];
