@@ -5671,30 +5671,32 @@ namespace BIS_V_TCPIP_DLL
 
             String strout = null;
 
-            // Reset before the first send, because the data reply may come on the other channel at
-            // any time after it.
-            if (this.SharedPool_obj.IsSepDataChannel)
+            // The shared response slots and events are reset, used and cleared under the lock,
+            // so a second universal command waits until the first is done with them.
+            lock (SendAndUnwrapResponseUniversal_Lock)
             {
-                RespReceived_Data_mre.Reset();
-            }
+                // Reset before the first send, because the data reply may come on the other channel at
+                // any time after it.
+                if (this.SharedPool_obj.IsSepDataChannel)
+                {
+                    RespReceived_Data_mre.Reset();
+                }
 
-            ENum_IMPL_FUNCTIONS tmp_processname_en = request_obj.Name;
-            ENum_UnivAcks tmp_acktype_en = request_obj.AckType;
+                ENum_IMPL_FUNCTIONS tmp_processname_en = request_obj.Name;
+                ENum_UnivAcks tmp_acktype_en = request_obj.AckType;
 
-            SharedPool_obj.CurrentRequestTypeName = tmp_processname_en;
-            SharedPool_obj.Current_AckType = tmp_acktype_en;
+                SharedPool_obj.CurrentRequestTypeName = tmp_processname_en;
+                SharedPool_obj.Current_AckType = tmp_acktype_en;
 
-            SharedPool_obj.DoSkipCommandCycles = false;
+                SharedPool_obj.DoSkipCommandCycles = false;
 
-            // Marks the multi-tag path for the duration of this call. The finally block clears it.
-            SharedPool_obj.IsMultiTagCommand = true;
+                // Marks the multi-tag path for the duration of this call. The finally block clears it.
+                SharedPool_obj.IsMultiTagCommand = true;
 
-            SharedPool_obj.Resp_Command_obj = null;
-            SharedPool_obj.Resp_Data_obj = null;
+                SharedPool_obj.Resp_Command_obj = null;
+                SharedPool_obj.Resp_Data_obj = null;
 
-            try
-            {
-                lock (SendAndUnwrapResponseUniversal_Lock)
+                try
                 {
                     // Phase numbering starts at 1 and is raised to 2 before the second packet.
                     Config_obj.CurrController_obj.SharedPool_obj.CommandingPhase = 1;
@@ -5712,24 +5714,24 @@ namespace BIS_V_TCPIP_DLL
                     Univ_Send_SecondPacket(request_obj);
                     Univ_Waiting_ForSecondResponse(request_obj);
                 }
-            }
-            catch (Exception ex)
-            {
-                T_TraceClient.TraceMessDateTime.Invoke(
-                                                    TraceEventType.Warning,
-                                                    "BIS_V_TCPIP_DLL.T_Controller", nameof(SendAndUnwrapResponse_Universal),
-                                                    ex.Message
-                                                );
-                // Rethrown after tracing. Unlike the regular path, the skip flags are not raised
-                // here.
-                throw ex;
-            }
-            finally
-            {
-                SharedPool_obj.IsMultiTagCommand = false;
+                catch (Exception ex)
+                {
+                    T_TraceClient.TraceMessDateTime.Invoke(
+                                                        TraceEventType.Warning,
+                                                        "BIS_V_TCPIP_DLL.T_Controller", nameof(SendAndUnwrapResponse_Universal),
+                                                        ex.Message
+                                                    );
+                    // Rethrown after tracing. Unlike the regular path, the skip flags are not raised
+                    // here.
+                    throw ex;
+                }
+                finally
+                {
+                    SharedPool_obj.IsMultiTagCommand = false;
 
-                SharedPool_obj.Resp_Command_obj = null;
-                SharedPool_obj.Resp_Data_obj = null;
+                    SharedPool_obj.Resp_Command_obj = null;
+                    SharedPool_obj.Resp_Data_obj = null;
+                }
             }
 
             // Runs only on success. An exception skips it, together with the DONE status.

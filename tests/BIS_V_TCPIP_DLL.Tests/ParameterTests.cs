@@ -34,7 +34,7 @@ namespace BIS_V_TCPIP_DLL.Tests
         public void DeviceHeadAndNetParameters_AreSetAndReadBack()
         {
             var dev = new T_DeviceParameters { IsDisplay_bool = true, IsMultimode_bool = true, IsHead1_ON_bool = true, IsHead2_ON_bool = false, IsHead3_ON_bool = true, IsHead4_ON_bool = false };
-            var head = new T_HeadParameters { HeadNumber = 2, CompCount_I = 12, ParamStartAddress_I = 300, ParamBytelength_I = 64, CPStatus_On_bool = true };
+            var head = new T_HeadParameters { HeadNumber = 2, CompCount_I = 12, ParamStartAddress_I = 300, ParamBytelength_I = 64, CPStatus_On_bool = true, DCType = ENum_DataCarrier_Type.Mifare };
             var net = new T_NetParameters { Address1 = 127, Address2 = 0, Address3 = 0, Address4 = 9, Netmask1 = 255, Gateway4 = 1, IsStatic_bool = true };
 
             controller.SetDeviceParameter(dev);
@@ -46,6 +46,7 @@ namespace BIS_V_TCPIP_DLL.Tests
             Assert.False(devRead.IsHead2_ON_bool || devRead.IsHead4_ON_bool);
             Assert.Equal(head.ParamBytes_ba, controller.GetHeadParameter(2).ParamBytes_ba);
             Assert.Equal(300u, controller.GetHeadParameter(2).ParamStartAddress_I);
+            Assert.Equal(ENum_DataCarrier_Type.Mifare, controller.GetHeadParameter(2).DCType);
             Assert.Equal(net.ParamBytes_ba, controller.GetNetParameter().ParamBytes_ba);
             Assert.Equal(9u, controller.GetNetParameter().Address4);
         }

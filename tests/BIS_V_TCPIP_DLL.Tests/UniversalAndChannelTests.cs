@@ -31,6 +31,19 @@ namespace BIS_V_TCPIP_DLL.Tests
         }
 
         [Fact]
+        public void UniversalTag_Read_FromTwoThreadsAtOnce_EachGetsTheData()
+        {
+            controller.UniversalTag_Write(1, 0, 'F', "UNIV-T");
+            var results = new ConcurrentQueue<string>();
+            System.Threading.Tasks.Parallel.For(0, 2, _ =>
+            {
+                for (int i = 0; i < 10; i++) results.Enqueue(controller.UniversalTag_Read(1, 0, 'F'));
+            });
+
+            Assert.All(results, r => Assert.Equal("UNIV-T", r));
+        }
+
+        [Fact]
         public void Events_ReportStatusTheFrameSentAndTheBytesReceived()
         {
             var status = new List<ENum_CommandStatus>();

@@ -247,10 +247,13 @@ namespace BIS_V_TCPIP_DLL.Communication
         {
             T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "InjectBytes", "");
 
-            // Kept under no lock, so it can overwrite the buffer SendWorker is using at the same
-            // moment.
-            Data_OUT_ba = data_out;
-            TransportChannel_obj.Send(data_out);
+            // Shares Send_Lock with SendWorker, so it cannot overwrite the buffer SendWorker is
+            // using at the same moment.
+            lock (Send_Lock)
+            {
+                Data_OUT_ba = data_out;
+                TransportChannel_obj.Send(data_out);
+            }
 
             T_TraceClient.TraceMessDateTime(TraceEventType.Stop, this.GetType().FullName, "InjectBytes", "");
         }

@@ -132,8 +132,9 @@ namespace BIS_V_TCPIP_DLL.Helpers
 				// Unlike the neighbouring fields this one is read as decimal, matching the "d2"
 				// format OUT_DCType_Handler writes.
 				UInt32.TryParse(valueOfBits, out temp);
-				// Routed through DCType so exactly one DCTypeNN bool is set; an unknown number is
-				// still cast and leaves all of them false.
+				// Routed through DCType so exactly one DCTypeNN bool is set and the two chars are
+				// written back in "d2" form; an unknown number is still cast and leaves all of
+				// them false.
 				this.DCType = (ENum_DataCarrier_Type) temp;
 				
 				//CompCount
@@ -278,10 +279,10 @@ namespace BIS_V_TCPIP_DLL.Helpers
 			set
 			{
 				this._dCType = value ;
-				// Setting the enum clears every DCTypeNN bool and sets the one that matches, but
-				// does not write the parameter string; only the DCTypeNN_bool setters and the
-				// array setter do that.
+				// Setting the enum clears every DCTypeNN bool, sets the one that matches and
+				// writes the type into the parameter string.
 				IN_DCType_Handler(_dCType);
+				OUT_DCType_Handler(true, _dCType);
 			}
 		}
 		public bool DCType41_bool
