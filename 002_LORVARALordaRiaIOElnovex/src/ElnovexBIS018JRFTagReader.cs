@@ -72,9 +72,10 @@ namespace LORVARA.LordaRia.IO.Elnovex
             controller = new T_Controller(ipAddressEndPoint, 1);
 
             ping = new Ping();
-            // The reply is discarded, so an unreachable reader does not stop construction. The
-            // timeout used is the shared command timeout.
-            ping.Send(ipAddress, Timeout);
+            // The reply is discarded and a ping error goes to the handler, so an unreachable reader
+            // does not stop construction. The timeout used is the shared command timeout.
+            try { ping.Send(ipAddress, Timeout); }
+            catch (Exception e) { ExceptionHandler.Handle(e); }
         }
 
         #region IDisposable
@@ -95,6 +96,8 @@ namespace LORVARA.LordaRia.IO.Elnovex
 
                         controller.Dispose();
                     }
+
+                    ping.Dispose();
                 }
 
                 disposedValue = true;
@@ -206,9 +209,17 @@ namespace LORVARA.LordaRia.IO.Elnovex
 
         public bool IsReachable()
         {
-            PingReply reply = ping.Send(ipAddress, Timeout);
+            try
+            {
+                PingReply reply = ping.Send(ipAddress, Timeout);
 
-            return (reply.Status == IPStatus.Success);
+                return (reply.Status == IPStatus.Success);
+            }
+            catch (Exception e)
+            {
+                ExceptionHandler.Handle(e);
+                return false;
+            }
         }
 
         public Task<bool> IsReachableAsync() => Task.Run(() => IsReachable());
