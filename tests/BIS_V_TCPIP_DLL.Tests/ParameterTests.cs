@@ -58,6 +58,9 @@ namespace BIS_V_TCPIP_DLL.Tests
 
             Assert.Equal("27", controller.GetAntennaPower(4));
             Assert.Equal("20", controller.GetAntennaPower(1));
+
+            controller.SetAntennaPower(4, "5");
+            Assert.Equal("05", controller.GetAntennaPower(4));
         }
 
         [Fact]

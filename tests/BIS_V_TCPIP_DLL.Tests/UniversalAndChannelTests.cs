@@ -122,6 +122,33 @@ namespace BIS_V_TCPIP_DLL.Tests
         }
     }
 
+    /// <summary>Opening with a data channel that is not served at first.</summary>
+    public sealed class DataChannelOpenTests
+    {
+        [Fact]
+        public void Open_AfterTheDataChannelWasRefused_ConnectsTheDataChannel()
+        {
+            var command = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            command.Start();
+            int port = ((System.Net.IPEndPoint)command.LocalEndpoint).Port;
+            var data = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port + 10);
+            using var controller = new T_Controller(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, port), 1, true);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => controller.Open());
+                data.Start();
+                controller.Open();
+
+                Assert.True(data.Server.Poll(2000000, System.Net.Sockets.SelectMode.SelectRead));
+            }
+            finally
+            {
+                command.Stop();
+                data.Stop();
+            }
+        }
+    }
+
     /// <summary>The serial port, against the stand-in on the other end of a socat pseudo-terminal pair.</summary>
     public sealed class SerialPortTests : IDisposable
     {

@@ -104,13 +104,12 @@ namespace BIS_V_TCPIP_DLL.Communication
                 return false;
             }
 
-            if (data.Length > stat_len)
+            // A one-byte frame has no status byte and is passed on unchecked too.
+            if (data.Length > stat_len || data.Length < 2)
             {
                 return false;
             }
 
-            // Needs at least two bytes. A one-byte frame throws IndexOutOfRangeException at
-            // data[1].
             char ch1 = (char)data[0];
             char ch2 = (char)data[1];
 

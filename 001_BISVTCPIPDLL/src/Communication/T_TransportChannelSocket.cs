@@ -182,22 +182,23 @@ namespace BIS_V_TCPIP_DLL.Communication
             T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "OnDataReceived", "");
 
             // The callback can still run after Close has set the socket to null. Returning here
-            // ends the loop.
-            if (CommandSocket == null)
+            // ends the loop. A local copy keeps a Close on another thread from nulling it below.
+            Socket socket = CommandSocket;
+            if (socket == null)
             {
                 return;
             }
 
             // A disconnected socket skips EndReceive and the re-arm, so no further callbacks
             // follow.
-            if (CommandSocket.Connected)
+            if (socket.Connected)
             {
                 string str = "";
 
                 try
                 {
                     //get the number of available bytes
-                    int recNumOfBytes = CommandSocket.EndReceive(asyncResult);
+                    int recNumOfBytes = socket.EndReceive(asyncResult);
 
                     // read from the socket buffer the 
                     // number of availible bytes
@@ -290,19 +291,20 @@ namespace BIS_V_TCPIP_DLL.Communication
         {
             T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "OnDataReceived_SepChannel", "");
 
-            if (DataSocket == null)
+            Socket socket = DataSocket;
+            if (socket == null)
             {
                 return;
             }
 
-            if (DataSocket.Connected)
+            if (socket.Connected)
             {
                 string str = "";
 
                 try
                 {
                     //get the number of available bytes
-                    int recNumOfBytes = DataSocket.EndReceive(asyncResult);
+                    int recNumOfBytes = socket.EndReceive(asyncResult);
 
                     // read from the socket buffer the 
                     // number of availible bytes
@@ -457,10 +459,15 @@ namespace BIS_V_TCPIP_DLL.Communication
                 }
                 catch (Exception ex)
                 {
-                    // Disconnect(true) leaves the socket reusable, so a later Open can connect the
-                    // same instance again.
+                    // A disconnected socket cannot connect to the same endpoint again, so both
+                    // sockets are closed and dropped, and a later Open makes new ones, as after
+                    // Close.
                     CommandSocket.Shutdown(SocketShutdown.Both);
                     CommandSocket.Disconnect(true);
+                    CommandSocket.Close();
+                    CommandSocket = null;
+                    DataSocket?.Close();
+                    DataSocket = null;
                     SharedPool_obj.IsConnected = false;
                     throw ex; // rethrow upwards
                 }

@@ -57,9 +57,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 
         private string _antPower_str = "";
         /// <summary>
-        /// AntenanPower (2byte, could be empty, then Data will not be changed!)
+        /// AntenanPower (2byte, could be empty, then Data will not be changed! One char is sent with a leading '0')
         /// </summary>
-        public string AntPower_str { get { return _antPower_str; } set { string s = value; if (s == default(string)) { return; } _antPower_str = s; int length = s.Length; if (length > 2) length = 2; byte[] data = Encoding.ASCII.GetBytes(s); Array.Copy(data, 0, _data, 0, length); } }
+        public string AntPower_str { get { return _antPower_str; } set { string s = value; if (s == default(string)) { return; } _antPower_str = s; int length = s.Length == 0 ? 0 : 2; byte[] data = Encoding.ASCII.GetBytes(s.PadLeft(2, '0')); Array.Copy(data, 0, _data, 0, length); } }
         #endregion PROPERTIES
 
         #region CONSTRUCTOR
@@ -187,7 +187,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         /// <summary>
         /// AntenanPower (2byte, could be empty, then Data will not be changed!)
         /// </summary>
-        public string AntPower_str { get { return _antPower_str; } set { string s = value; if (s == default(string)) { return; } int length = s.Length; if (length > 2) length = 2; byte[] data = Encoding.ASCII.GetBytes(s); Array.Copy(data, 0, _data, 0, length); } }
+        public string AntPower_str { get { return _antPower_str; } set { string s = value; if (s == default(string)) { return; } _antPower_str = s; int length = s.Length; if (length > 2) length = 2; byte[] data = Encoding.ASCII.GetBytes(s); Array.Copy(data, 0, _data, 0, length); } }
         #endregion PROPERTIES
 
         #region CONSTRUCTOR

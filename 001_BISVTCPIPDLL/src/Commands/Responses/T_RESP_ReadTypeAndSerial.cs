@@ -175,11 +175,10 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         {
             string s = "";
 
-            // Data stays null until an ACK phase 2, so calling this before then passes null to
-            // GetString.
+            // Data stays null until an ACK phase 2, so before then no data text is shown.
             s = "ProtokolPhase:" + this.ProtokolPhase.ToString()
                 + ", DataBytesCount: " + this.DataBytesCount.ToString() + "|"
-                + Encoding.ASCII.GetString(this.Data);
+                + Encoding.ASCII.GetString(this.Data ?? new byte[0]);
 
             return s;
         }
