@@ -440,18 +440,17 @@ namespace BIS_V_TCPIP_DLL
                                                 "SendCompleted.Set()"
                                             );
 
+            // Cycle flags are raised before the wake-up so that woken loops see them and leave on
+            // their next check.
+            SharedPool_obj.DoSkipCycles = true;
+            SharedPool_obj.DoSkipCommandCycles = true;
+            SharedPool_obj.DoSkipWrapCycles = true;
+
             // Both events are set so that any thread blocked in WaitOne wakes up now instead of
             // waiting out its timeout.
             RespReceived_Command_mre.Set();
 
             RespReceived_Data_mre.Set();
-
-
-            // Cycle flags are raised after the wake-up so that woken loops see them and leave on
-            // their next check.
-            SharedPool_obj.DoSkipCycles = true;
-            SharedPool_obj.DoSkipCommandCycles = true;
-            SharedPool_obj.DoSkipWrapCycles = true;
 
             // Gives the woken threads time to leave their loops before the port closes under them.
             System.Threading.Thread.Sleep(100);
@@ -4815,8 +4814,8 @@ namespace BIS_V_TCPIP_DLL
             if (!String.IsNullOrEmpty(pw_str)) pw_length = pw_str.Length;
 
             int login_length = uname_length + pw_length;
-            // The payload is capped at 63 bytes.
-            if (login_length > 63) login_length = 63;
+            // The payload is capped at 63 bytes, and the copies below are cut to fit.
+            if (login_length > 63) { login_length = 63; uname_length = Math.Min(uname_length, 63); pw_length = login_length - uname_length; }
 
             byte[] login_ba = new byte[login_length];
 
@@ -5869,9 +5868,9 @@ namespace BIS_V_TCPIP_DLL
 
             bool retval = false;
 
-            // An empty target means nothing to read, so the round reports not done. The caller
-            // keeps looping until a skip.
-            if (data_ba == null || data_ba.Length == 0) return retval;
+            // An empty target means nothing to read, so the round reports done and the caller
+            // closes the transfer.
+            if (data_ba == null || data_ba.Length == 0) return true;
 
             Byte[] iolink_in_ba = new Byte[iolink_bufflength];
 

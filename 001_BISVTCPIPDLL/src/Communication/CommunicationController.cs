@@ -121,14 +121,14 @@ namespace BIS_V_TCPIP_DLL.Communication
                 // Set before the transport is torn down so other parts that read DoSkipCycles stop
                 // their cycles first.
                 SharedPool_obj.DoSkipCycles = true;
-                if (this.TransportChannel_obj != null)
+                // Only an explicit Dispose touches the managed objects; the finalizer leaves them.
+                if (disposing && this.TransportChannel_obj != null)
                 {
                     // Raises an empty completion so a caller still waiting for a reply is released
                     // before the channel goes away.
                     Raise_SendCompleted_Command(null, null);
                     // Unsubscribes before disposing so no late receive callback reaches a
-                    // half-disposed controller. When called from the finalizer, this path still
-                    // touches managed objects.
+                    // half-disposed controller.
                     this.TransportChannel_obj.BytesReceived -= OnBytesReceived_Command;
                     this.TransportChannel_obj.Dispose();
                     this.TransportChannel_obj = null;

@@ -92,8 +92,8 @@ namespace BIS_V_TCPIP_DLL.Helpers
 				}
 				else
 				{
-					// Masking with 0x0E also clears bits 4 to 7 along with bit 0.
-					_paramBytes1_ba[1] &= 0x0E;
+					// Masking with 0xFE clears bit 0 only.
+					_paramBytes1_ba[1] &= 0xFE;
 				}
 			}
 		}
@@ -120,8 +120,8 @@ namespace BIS_V_TCPIP_DLL.Helpers
 				}
 				else
 				{
-					// Masking with 0x0D also clears bits 4 to 7 along with bit 1.
-					_paramBytes1_ba[1] &= 0x0D;
+					// Masking with 0xFD clears bit 1 only.
+					_paramBytes1_ba[1] &= 0xFD;
 				}
 			}
 		}

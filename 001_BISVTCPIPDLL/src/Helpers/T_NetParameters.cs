@@ -163,7 +163,7 @@ namespace BIS_V_TCPIP_DLL.Helpers
 
 		//Enable dynamic adress via DHCP
 		#region DHCP
-		private bool _isStatic_bool;
+		private bool _isStatic_bool = true;
 		public bool IsStatic_bool
 		{
 			get { return _isStatic_bool; }

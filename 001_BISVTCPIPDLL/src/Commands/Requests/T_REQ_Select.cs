@@ -103,8 +103,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         {
             get { return _iD_Bytes; }
             // The ID is right-aligned in the 64-byte frame, and the offset is never below 2, which
-            // keeps bytes 0 and 1 for header data. A 10-byte ID lands at offsets 54..63; a 64-byte
-            // ID starts at offset 2, so the copy runs past the end and throws.
+            // keeps bytes 0 and 1 for header data. A 10-byte ID lands at offsets 54..63; of a 63 or
+            // 64-byte ID only the first 62 bytes fit, from offset 2.
             set
             {
                 byte[] bytes = value;
@@ -120,6 +120,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
                 if(_offset < 2)
                 {
                     _offset = 2;
+                    _length = 64 - _offset;
                 }
 
                 // Bytes left over from an earlier, longer ID are not cleared, so a shorter ID

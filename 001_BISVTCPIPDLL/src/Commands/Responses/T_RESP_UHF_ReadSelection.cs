@@ -254,8 +254,8 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
                         Data_Type = ENum_DataTypes.USER;
                         break;
                     default:
-                        ID_Type = ENum_DataTypes.UNDEFINED;
-                        throw new Exception("Unrecognized ID type: " + sTemp);
+                        Data_Type = ENum_DataTypes.UNDEFINED;
+                        throw new Exception("Unrecognized data type: " + sTemp);
                 }
                 // The same six-byte buffer is read again for the data length.
                 buffer = new byte[6];

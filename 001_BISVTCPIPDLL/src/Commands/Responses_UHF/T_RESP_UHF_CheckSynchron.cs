@@ -213,9 +213,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses_UHF
             // This is overwritten for every tag, so after ReadBytes it holds the last tag's value.
             IDLength = tagIdByteLength;
 
-            // With a length of 64 or more, or 0, no ID array is built and the tag carries a null
-            // ID.
-            if (tagIdByteLength > 0 && tagIdByteLength < 64)
+            // With a length above 64, or 0, no ID array is built and the tag carries a null ID; a
+            // whole 64-byte record taken as the ID passes.
+            if (tagIdByteLength > 0 && tagIdByteLength <= 64)
             {
                 int tagIDByteStartIndex = 0;
 
