@@ -314,6 +314,15 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
                 if (buffer[0] == 0x06)
                     this.IsAck = true;
             }
+            // A NAK carries only its status byte; '1' ends the list without an error.
+            if (!this.IsAck && !this.IsEOT)
+            {
+                stream.Read(buffer, 0, buffer.Length);
+                this.Statusnumber = (char)buffer[0];
+                this.Status_str = T_SharedPoolDLL.GetErrMess_007(this.Statusnumber);
+                this.ProtocolDone = true;
+                return;
+            }
             buffer = new byte[1];
             stream.Read(buffer, 0, buffer.Length);
             sTemp = Encoding.ASCII.GetString(buffer);
