@@ -4013,7 +4013,7 @@ namespace BIS_V_TCPIP_DLL
                 // Header for the start buffer. Byte 1 is the direction code, 0x02 for write, and
                 // bytes 2 to 5 hold address and length little-endian. Example: address 0x1234
                 // gives 0x34, 0x12. Only the low 16 bits are sent.
-                iolink_out_ba[1] = (byte)0x02;
+                iolink_out_ba[1] = (byte)ENum_IOLINK_OUT_CommandBits.WRITE;
                 iolink_out_ba[2] = (byte)(uaddress & 0xff);
                 iolink_out_ba[3] = (byte)(uaddress >> 8);
                 iolink_out_ba[4] = (byte)(ulength & 0xff);
@@ -4154,7 +4154,7 @@ namespace BIS_V_TCPIP_DLL
                 // the ref parameter.
                 barout = new Byte[ulength];
 
-                iolink_out_ba[1] = (byte)0x01;
+                iolink_out_ba[1] = (byte)ENum_IOLINK_OUT_CommandBits.READ;
                 iolink_out_ba[2] = (byte)(uaddress & 0xff);
                 iolink_out_ba[3] = (byte)(uaddress >> 8);
                 iolink_out_ba[4] = (byte)(ulength & 0xff);
@@ -5037,7 +5037,7 @@ namespace BIS_V_TCPIP_DLL
                             byte[] async_data = msg_term_obj.TerminationCheck(data);
 
                             // its supposed communication via TCP IP protocol..
-                            if (async_data.Length == 1 && async_data[0] == 0x15) return;
+                            if (async_data.Length == 1 && async_data[0] == T_SharedPoolDLL.NAK) return;
 
                             // sock_index is 1-based. Index 0 of Head_Type belongs to socket 1, so
                             // a value of 0 would throw, and the catch below would trace it.
@@ -5081,15 +5081,15 @@ namespace BIS_V_TCPIP_DLL
             }
             #endregion DisplaySent_SYNC_IOLink_ByteArray...
 
-            #region DisplayRec_SYNC_IOLInk_ByteArray...
-            internal void DisplayRec_SYNC_IOLInk_ByteArray(byte[] data)
+            #region DisplayRec_SYNC_IOLink_ByteArray...
+            internal void DisplayRec_SYNC_IOLink_ByteArray(byte[] data)
             {
                 if (IOLink_SYNC_DataIN_Event != null)
                 {
                     IOLink_SYNC_DataIN_Event(null, new EArg_IOLinkData(data));
                 }
             }
-            #endregion DisplayRec_SYNC_IOLInk_ByteArray...
+            #endregion DisplayRec_SYNC_IOLink_ByteArray...
 
             #region DisplayCommandStatus...
             /// <summary>
@@ -5818,7 +5818,7 @@ namespace BIS_V_TCPIP_DLL
             barout = respIn.Data;
 
             // Also raises the IO-Link IN event so subscribers see every buffer read.
-            DisplayRec_SYNC_IOLInk_ByteArray(respIn.Data);
+            DisplayRec_SYNC_IOLink_ByteArray(respIn.Data);
 
             if (!reducelog)
             {
@@ -6662,7 +6662,7 @@ namespace BIS_V_TCPIP_DLL
                         );
 
             // Only the first of the 4 copied bytes is checked.
-            if (tmp_resp_ba[0] == 0x04) ret_val = true;
+            if (tmp_resp_ba[0] == T_SharedPoolDLL.EOT) ret_val = true;
 
             if (!ret_val)
             {

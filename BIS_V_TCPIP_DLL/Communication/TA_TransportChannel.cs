@@ -65,7 +65,7 @@ namespace BIS_V_TCPIP_DLL.Communication
 		public abstract void Dispose();
 
 
-		#region Funcs dedicated to T_BISV_TransportChannel
+		#region Fields shared by the transport channels
 
 
 		// queue to hold BISV packet which received incomplete
@@ -81,7 +81,7 @@ namespace BIS_V_TCPIP_DLL.Communication
 		protected int Sock_Index = 1;
 
 	
-		#endregion Funcs dedicated to T_BISV_TransportChannel
+		#endregion Fields shared by the transport channels
 
 
 		#region protected functions

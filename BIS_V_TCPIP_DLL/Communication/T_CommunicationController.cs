@@ -264,7 +264,7 @@ namespace BIS_V_TCPIP_DLL.Communication
         /// <param name="data">Rx Buffer</param>
         STR_RecBufferState IF_InputChannel.Receive(byte[] data, bool is_ACK_NAK = false)
         {
-            T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "IInputChannel.Receive", "");
+            T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "IF_InputChannel.Receive", "");
 
             STR_RecBufferState state_struct = new STR_RecBufferState();
 
@@ -274,7 +274,7 @@ namespace BIS_V_TCPIP_DLL.Communication
             // Whatever Decode returns, including null, is delivered as a successful completion.
             Raise_SendCompleted_Command(null, message_obj);
 
-            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, this.GetType().FullName, "IInputChannel.Receive", "");
+            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, this.GetType().FullName, "IF_InputChannel.Receive", "");
 
             return state_struct;
         }
@@ -285,11 +285,11 @@ namespace BIS_V_TCPIP_DLL.Communication
         /// <param name="data">raw output data</param>
         void IF_OutputChannel.Send(byte[] data)
         {
-            T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "IOutputChannel.Send", "");
+            T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "IF_OutputChannel.Send", "");
 
             TransportChannel_obj.Send(data);
 
-            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, this.GetType().FullName, "IOutputChannel.Send", "");
+            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, this.GetType().FullName, "IF_OutputChannel.Send", "");
         }
 
         #region EC side: command data
@@ -432,21 +432,18 @@ namespace BIS_V_TCPIP_DLL.Communication
         /// <summary>
         /// thread worker method for send data
         /// </summary>
-        /// <param name="in_req_obj1">request message: instance of child class derived from IF_Request, given by calling process</param>
-        /// <param name="in_resp_obj2">response message: instance of child class derived from IF_Response, or null, given by calling process</param>
-        void SendWorker(object in_req_obj1, object in_resp_obj2)
+        /// <param name="request_obj">request message: instance of child class derived from IF_Request, given by calling process</param>
+        /// <param name="response_obj">response message: instance of child class derived from IF_Response, or null, given by calling process</param>
+        void SendWorker(IF_Request request_obj, IF_Response response_obj)
         {
             T_TraceClient.TraceMessDateTime(TraceEventType.Start, this.GetType().FullName, "SendWorker", "");
 
             try
             {
-                IF_Request request_obj = in_req_obj1 as IF_Request;
-                IF_Response response_obj = in_resp_obj2 as IF_Response;
-
                 if (request_obj == null)
                 {
-                    // A request that is not an IF_Request is dropped without any event, so the
-                    // caller waits for a completion that never comes.
+                    // A null request is dropped without any event, so the caller waits for a
+                    // completion that never comes.
                     return;
                 }
 

@@ -83,7 +83,7 @@ namespace BIS_V_TCPIP_DLL.Communication
         private bool disposed = false;
         #endregion
 
-        #region TA_Channel_Interface implementation
+        #region TA_TransportChannel implementation
 
         #region Construction and destruction
         /// <summary>
@@ -394,7 +394,7 @@ namespace BIS_V_TCPIP_DLL.Communication
             // Close drops the closed command socket, so a reopen connects a new one.
             if (CommandSocket == null)
             {
-                T_TraceClient.TraceMessDateTime(TraceEventType.Information, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Open", "", "CurrentSocket == null");
+                T_TraceClient.TraceMessDateTime(TraceEventType.Information, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Open", "", "CommandSocket == null");
                 CommandSocket = new Socket(CommandEndpoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             } // if
 
@@ -513,7 +513,7 @@ namespace BIS_V_TCPIP_DLL.Communication
 
             if (CommandSocket == null)
             {
-                T_TraceClient.TraceMessDateTime(TraceEventType.Warning, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Close", "", "CurrentSocket == null");
+                T_TraceClient.TraceMessDateTime(TraceEventType.Warning, "BIS_V_TCPIP_DLL.Communication.T_TransportChannelSocket", "Close", "", "CommandSocket == null");
                 return;
             } // if
 

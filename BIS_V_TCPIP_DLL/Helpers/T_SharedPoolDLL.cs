@@ -521,36 +521,36 @@ namespace BIS_V_TCPIP_DLL.Helpers
 
         internal static string ByteArrayTo_HEX_String(byte[] inbytes)
         {
-            int ig;
+            int i;
             if (inbytes == null || inbytes.Length == 0)
             {
                 return null;
             }
 
             char[] chars_ca = new char[inbytes.Length];
-            for (ig = 0; ig < inbytes.Length; ig++)
+            for (i = 0; i < inbytes.Length; i++)
             {
                 // Adds 0x30 to each byte: 5 becomes '5', 10 becomes ':'. Null or empty input gives
                 // null, not "".
-                chars_ca[ig] = (char)(inbytes[ig] + 0x30);
+                chars_ca[i] = (char)(inbytes[i] + 0x30);
             }
             return new string(chars_ca);
         }
 
         internal static string HEXByteArrayTo_String(byte[] inbytes)
         {
-            int ig;
+            int i;
             if (inbytes == null || inbytes.Length == 0)
             {
                 return null;
             }
 
             char[] chars_ca = new char[inbytes.Length];
-            for (ig = 0; ig < inbytes.Length; ig++)
+            for (i = 0; i < inbytes.Length; i++)
             {
                 // One char per byte, taking the byte value as the code point, with no encoding
                 // applied.
-                chars_ca[ig] = (char)inbytes[ig];
+                chars_ca[i] = (char)inbytes[i];
             }
             return new string(chars_ca);
         }

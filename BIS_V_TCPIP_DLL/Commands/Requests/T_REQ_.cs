@@ -118,7 +118,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 			PhaseIndex++;
 		}
 		void WriteBytes02(Stream stream) {
-			Byte[] b = new byte[1] { 0x02 };
+			Byte[] b = new byte[1] { T_SharedPoolDLL.STX };
 			stream.Write(b, 0, b.Length);
 			PhaseIndex++;
 			// Phase 2 is the last phase, so the protocol is marked done once its byte is written.

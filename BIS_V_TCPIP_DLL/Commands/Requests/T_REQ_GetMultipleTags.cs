@@ -140,7 +140,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         void WriteBytes02( Stream stream)
         {
             // STX
-            byte[] buf = new byte[1] { 0x02 };
+            byte[] buf = new byte[1] { T_SharedPoolDLL.STX };
             stream.Write(buf, 0, buf.Length);
             ProtocolDone = true;
         }

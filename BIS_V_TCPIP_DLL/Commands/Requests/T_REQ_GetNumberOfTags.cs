@@ -99,7 +99,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         void WriteBytes02( Stream stream)
         {
             // STX
-            byte[] buf = new byte[1] { 0x02 };
+            byte[] buf = new byte[1] { T_SharedPoolDLL.STX };
             stream.Write(buf, 0, buf.Length);
             // The phase index is not advanced here, so it stays at 2 after the protocol ends.
             ProtocolDone = true;

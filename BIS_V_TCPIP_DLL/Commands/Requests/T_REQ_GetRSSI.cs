@@ -106,7 +106,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 		}
 		private void WriteBytes02(Stream stream)
 		{
-			byte[] b = new byte[] { 0x02 };		//get STX
+			byte[] b = new byte[] { T_SharedPoolDLL.STX };		//get STX
 			stream.Write(b, 0, b.Length);
 
 			// PhaseIndex stays at 2 here while ProtocolDone is set.

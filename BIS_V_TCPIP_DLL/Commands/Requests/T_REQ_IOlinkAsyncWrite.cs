@@ -136,7 +136,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
 		/// </summary>
 		private void WriteBytes02(Stream stream)
 		{
-			byte[] b = new byte[] { 0x02 };		//get STX
+			byte[] b = new byte[] { T_SharedPoolDLL.STX };		//get STX
 			stream.Write(b, 0, b.Length);
 
 			//User_Data

@@ -121,7 +121,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 			PhaseIndex++;
 		}
 		void WriteBytes02(Stream stream) {
-			Byte[] b = new byte[1] { 0x02 };
+			Byte[] b = new byte[1] { T_SharedPoolDLL.STX };
 			stream.Write(b, 0, b.Length);
 			PhaseIndex++;
 			ProtocolDone = true;

@@ -203,7 +203,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 		/// must hold at least UserData_Length bytes, or Array.Copy throws.
 		/// </summary>
 		void WriteBytes02(Stream stream) {
-			Byte[] b = new byte[1] { 0x02 };
+			Byte[] b = new byte[1] { T_SharedPoolDLL.STX };
 			stream.Write(b, 0, b.Length);
 			this.NumberOfBytes = (uint)packet_size;
 			b = Encoding.ASCII.GetBytes(this.NumberOfBytes.ToString("D6"));

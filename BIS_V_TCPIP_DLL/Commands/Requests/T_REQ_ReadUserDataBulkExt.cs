@@ -157,7 +157,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 		/// 0x02 and ProtocolDone stays false.
 		/// </summary>
 		void WriteBytes02(Stream stream) {
-			Byte[] b = new byte[1] { 0x02 };
+			Byte[] b = new byte[1] { T_SharedPoolDLL.STX };
 			stream.Write(b, 0, b.Length);
 		}
 		#endregion

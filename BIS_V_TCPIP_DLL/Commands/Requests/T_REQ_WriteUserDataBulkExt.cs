@@ -199,7 +199,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests {
 		/// for each reply, and marks the request done.
 		/// </summary>
 		void WriteBytes02(Stream stream) {
-			Byte[] b = new byte[1] { 0x02 };
+			Byte[] b = new byte[1] { T_SharedPoolDLL.STX };
 			stream.Write(b, 0, b.Length);
 			Int32 n = this.UserData_Bytes.Length;
 			b = Encoding.ASCII.GetBytes(n.ToString("D6"));

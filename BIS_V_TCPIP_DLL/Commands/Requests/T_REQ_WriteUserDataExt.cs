@@ -153,7 +153,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         void WriteBytes02( Stream stream)
         {
             // STX
-            byte[] buf = new byte[1] { 0x02 };
+            byte[] buf = new byte[1] { T_SharedPoolDLL.STX };
             stream.Write(buf, 0, buf.Length);
 
             // Each chunk states its own size as a 6-digit count, for example "001024".

@@ -55,7 +55,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             // The stream is already at its end here, so this read returns nothing and the buffer
             // keeps the copied data.
             stream.Read(buffer, 0, buffer.Length);
-            if (buffer[0] == 0x06)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
                 IsAck = true;
 
             // A one-byte reply carries no status and is not checked.

@@ -225,7 +225,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             stream.Read(buffer, 0, buffer.Length);
             // On anything but ACK the next byte is the status character, and the phase is not
             // advanced, so the caller sees ProtocolDone with IsAck false and NAK_Observer throws.
-            if (buffer[0] == 0x06)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
                 IsAck = true;
             else
             {
@@ -305,13 +305,13 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             buffer = new byte[1];
             stream.Read(buffer, 0, buffer.Length);
             // EOT marks the last packet; it still carries tag data and is parsed like the others.
-            if (buffer[0] == 0x04)
+            if (buffer[0] == T_SharedPoolDLL.EOT)
             {
                 this.IsEOT = true;
             }
             else
             {
-                if (buffer[0] == 0x06)
+                if (buffer[0] == T_SharedPoolDLL.ACK)
                     this.IsAck = true;
             }
             // A NAK carries only its status byte; '1' ends the list without an error.

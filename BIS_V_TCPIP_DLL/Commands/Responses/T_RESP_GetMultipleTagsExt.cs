@@ -155,21 +155,21 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         this._responseInstance = value;
         if (this._responseInstance != null)
         {
-          var rhf = (T_RESP_GetMultipleTagsExt)this._responseInstance;
-          this.ProtokolPhase = rhf.ProtokolPhase;
-          this.HeadIndex = rhf.HeadIndex;
-          this.IsEOT = rhf.IsEOT;
-          this.TagPerPacket_i = rhf.TagPerPacket_i;
-          this.ProtocolDone = rhf.ProtocolDone;
-          this.IsEPC = rhf.IsEPC;
-          this.IDType = rhf.IDType;
-          this.IDLength = rhf.IDLength;
-          this.NumberOfTags = rhf.NumberOfTags;
-          this.NumberOfBytes = rhf.NumberOfBytes;
-          this.CurrentDataLength = rhf.CurrentDataLength;
+          var previous = (T_RESP_GetMultipleTagsExt)this._responseInstance;
+          this.ProtokolPhase = previous.ProtokolPhase;
+          this.HeadIndex = previous.HeadIndex;
+          this.IsEOT = previous.IsEOT;
+          this.TagPerPacket_i = previous.TagPerPacket_i;
+          this.ProtocolDone = previous.ProtocolDone;
+          this.IsEPC = previous.IsEPC;
+          this.IDType = previous.IDType;
+          this.IDLength = previous.IDLength;
+          this.NumberOfTags = previous.NumberOfTags;
+          this.NumberOfBytes = previous.NumberOfBytes;
+          this.CurrentDataLength = previous.CurrentDataLength;
           // Tags are cloned, not shared, so both instances can change their lists separately.
-          if (rhf.Tags != null && rhf.Tags.Count > 0)
-            foreach (T_TagData td in rhf.Tags)
+          if (previous.Tags != null && previous.Tags.Count > 0)
+            foreach (T_TagData td in previous.Tags)
               this.Tags.Add ((T_TagData)td.Clone());
         }
       }
@@ -280,13 +280,13 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       {
         this.IDLength = this._numberOfBytes;
 
-        string s01 = "Head Index: " + this.HeadIndex.ToString();
-        s01 = s01 + "|IsEPC: " + this.IsEPC.ToString();
-        s01 = s01 + "|Number of tags: " + this.NumberOfTags.ToString();
-        s01 = s01 + "|ID bytes count: " + this.NumberOfBytes.ToString();
+        string info_str = "Head Index: " + this.HeadIndex.ToString();
+        info_str = info_str + "|IsEPC: " + this.IsEPC.ToString();
+        info_str = info_str + "|Number of tags: " + this.NumberOfTags.ToString();
+        info_str = info_str + "|ID bytes count: " + this.NumberOfBytes.ToString();
 
         T_TraceClient.TraceMessDateTime (TraceEventType.Verbose, "BIS_V_TCPIP_DLL.Commands.T_RESP_GetMultipleTagsExt",
-            "ReadBytes01", "", s01);
+            "ReadBytes01", "", info_str);
       }
 
       this.ProtokolPhase++;
@@ -349,15 +349,15 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
       // and timestamp); e.g. data length 96 with 12 ID bytes gives 3 tags.
       this.TagPerPacket_i = this.CurrentDataLength / (this.NumberOfBytes + 20);
 
-      string s01 = "Head Index: " + this.HeadIndex.ToString();
-      s01 = s01 + "|PacketIndex/Number of packets: " + 
+      string info_str = "Head Index: " + this.HeadIndex.ToString();
+      info_str = info_str + "|PacketIndex/Number of packets: " + 
                 this.PacketIndex.ToString() + "//" + this.NumberOfPackets.ToString();
-      s01 = s01 + "|TagPerPacket: " + this.TagPerPacket_i.ToString();
-      s01 = s01 + ", data length: " + this.CurrentDataLength.ToString();
+      info_str = info_str + "|TagPerPacket: " + this.TagPerPacket_i.ToString();
+      info_str = info_str + ", data length: " + this.CurrentDataLength.ToString();
 
       
       T_TraceClient.TraceMessDateTime (TraceEventType.Verbose, "BIS_V_TCPIP_DLL.Commands.T_RESP_GetMultipleTagsExt",
-          "ReadBytes02", "", s01);
+          "ReadBytes02", "", info_str);
 
 
       // Если чтение идет из кеша в случае использования EAW протокола, 

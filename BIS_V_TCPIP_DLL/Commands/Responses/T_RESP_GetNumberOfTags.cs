@@ -138,7 +138,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             IsAck=false;
             stream.Read(buffer, 0, buffer.Length);
-            if (buffer[0] == 0x06)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
                 IsAck = true;
             this.Statusnumber = (char)buffer[1];
             this.Status_str = T_SharedPoolDLL.GetErrMess_007(this.Statusnumber);
@@ -159,9 +159,9 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             stream.Read(buffer, 0, buffer.Length);
             // In phase 2 an EOT is accepted like an ACK for reading the count, but IsAck stays
             // false, so NAK_Observer still throws afterwards.
-            if (buffer[0] == 0x06)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
                 IsAck = true;
-            else if (buffer[0] == 0x04)
+            else if (buffer[0] == T_SharedPoolDLL.EOT)
                 IsEOT = true;
             else
             {

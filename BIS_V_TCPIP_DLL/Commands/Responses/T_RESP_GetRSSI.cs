@@ -109,7 +109,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			// The reader always sends two bytes here: an ACK (0x06) or a NAK, followed by an ASCII
 			// status character.
 			stream.Read(readbuffer, 0, readbuffer.Length);
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}
@@ -133,7 +133,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			stream.Read(readbuffer, 0, readbuffer.Length);
 			IsAck = false;
 
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}

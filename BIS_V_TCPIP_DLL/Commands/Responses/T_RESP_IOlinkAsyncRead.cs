@@ -61,14 +61,14 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
                 this._responseInstance = value;
                 if (this._responseInstance != null)
                 {
-                    var rhf = (T_RESP_IOlinkAsyncRead)this._responseInstance;
+                    var previous = (T_RESP_IOlinkAsyncRead)this._responseInstance;
 
-                    if (rhf != null)
+                    if (previous != null)
                     {
                         // Only the phase and done flag carry over; Data and DataBytesCount are
                         // read fresh.
-                        this.ProtokolPhase = rhf.ProtokolPhase;
-                        this.ProtocolDone = rhf.ProtocolDone;
+                        this.ProtokolPhase = previous.ProtokolPhase;
+                        this.ProtocolDone = previous.ProtocolDone;
                     }
                 }
             }
@@ -78,7 +78,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
         public void ReadBytes(Stream stream)
         {
-            T_TraceClient.TraceMessDateTime(TraceEventType.Verbose, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkASyncRead",
+            T_TraceClient.TraceMessDateTime(TraceEventType.Verbose, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkAsyncRead",
                 "ReadBytes", "",
                   "ProtokolPhase: " + this.ProtokolPhase.ToString());
 
@@ -125,7 +125,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         #region Methods
         private void ReadBytes01(Stream stream)
         {
-            T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkASyncRead",
+            T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkAsyncRead",
                 "ReadBytes01", "");
 
 
@@ -152,7 +152,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
                 this.ProtocolDone = true;
 
 
-            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkASyncRead",
+            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkAsyncRead",
                 "ReadBytes01", "");
 
         }
@@ -161,7 +161,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
         private void ReadBytes02(Stream stream)
         {
-            T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkASyncRead",
+            T_TraceClient.TraceMessDateTime(TraceEventType.Start, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkAsyncRead",
                 "ReadBytes02", "");
 
 
@@ -203,7 +203,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             this.ProtocolDone = true;
 
 
-            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkASyncRead",
+            T_TraceClient.TraceMessDateTime(TraceEventType.Stop, "BIS_V_TCPIP_DLL.Commands.T_RESP_IOlinkAsyncRead",
                 "ReadBytes02", "");
         }
 

@@ -109,7 +109,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
 			// Phase 1 is always two bytes: ACK or NAK, then the ASCII status character.
 			stream.Read(readbuffer, 0, readbuffer.Length);
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}
@@ -138,7 +138,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			readbuffer = new byte[1];
 			stream.Read(readbuffer, 0, readbuffer.Length);
 
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}

@@ -112,7 +112,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			// Phase 1 is always two bytes: ACK or NAK, then the status character, which is decoded
 			// even on ACK.
 			stream.Read(readbuffer, 0, readbuffer.Length);
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}
@@ -141,7 +141,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			readbuffer = new byte[1];
 			stream.Read(readbuffer, 0, readbuffer.Length);
 
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}

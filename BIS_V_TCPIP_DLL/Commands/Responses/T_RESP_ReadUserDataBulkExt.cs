@@ -142,16 +142,16 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
         {
           // Copies parse state from an earlier instance so a reply split over several reads
           // continues where it stopped.
-          var rhf = (T_RESP_ReadUserDataBulkExt)_responseInstance;
+          var previous = (T_RESP_ReadUserDataBulkExt)_responseInstance;
 
-          if (rhf != null)
+          if (previous != null)
           {
-            this.ProtokolPhase   = rhf.ProtokolPhase;
-            this.ProtocolDone    = rhf.ProtocolDone;
-            this.HeadIndex       = rhf.HeadIndex;
-            this.NumberOfTags    = rhf.NumberOfTags;
-            this.NumberOf_IDBytes = rhf.NumberOf_IDBytes;
-            this.NumberOfBytes   = rhf.NumberOfBytes;
+            this.ProtokolPhase   = previous.ProtokolPhase;
+            this.ProtocolDone    = previous.ProtocolDone;
+            this.HeadIndex       = previous.HeadIndex;
+            this.NumberOfTags    = previous.NumberOfTags;
+            this.NumberOf_IDBytes = previous.NumberOf_IDBytes;
+            this.NumberOfBytes   = previous.NumberOfBytes;
 
             // Same 16320-byte cap as the header parse, so Result_ba is never larger than that.
             if (this.NumberOfBytes > 16320u)
@@ -162,18 +162,18 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             {
               // Copies at most the smaller of the old buffer length, 16320 and the new
               // NumberOfBytes, so Array.Copy cannot overrun either array.
-              int i = rhf.Result_ba.Length;
+              int i = previous.Result_ba.Length;
               if (i > 16320)
                 i = 16320;
 
               this.Result_ba = new byte[this.NumberOfBytes];
               if (i > this.Result_ba.Length)
                 i = this.Result_ba.Length;
-              Array.Copy (rhf.Result_ba, this.Result_ba, i);
+              Array.Copy (previous.Result_ba, this.Result_ba, i);
             }
 
             // Pos_i is kept so the next packet is appended after the data already copied.
-            this.Pos_i = rhf.Pos_i;
+            this.Pos_i = previous.Pos_i;
           }
         }
       }

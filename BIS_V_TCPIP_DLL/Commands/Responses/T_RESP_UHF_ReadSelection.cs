@@ -195,7 +195,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             stream.Read(buffer, 0, buffer.Length);
 
             IsAck = false;
-            if (buffer[0] == 0x06)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
                 IsAck = true;
             else
             {

@@ -111,7 +111,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			IsAck = false;
 
 			stream.Read(readbuffer, 0, readbuffer.Length);
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 
@@ -144,7 +144,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 			readbuffer = new byte[1];
 			stream.Read(readbuffer, 0, readbuffer.Length);
 
-			if (readbuffer[0] == 0x06)
+			if (readbuffer[0] == T_SharedPoolDLL.ACK)
 			{
 				IsAck = true;
 			}
