@@ -4021,8 +4021,8 @@ namespace BIS_V_TCPIP_DLL
 
                 // Sets the low control bit in both the first and the last byte, so the device sees
                 // the same control value at each end of the buffer.
-                iolink_out_ba[0] = (byte)0x01;
-                iolink_out_ba[iolink_bufflength - 1] = (byte)0x01;
+                iolink_out_ba[0] = 0x01;
+                iolink_out_ba[iolink_bufflength - 1] = 0x01;
 
 
                 #region T_TRACE...
@@ -4160,8 +4160,8 @@ namespace BIS_V_TCPIP_DLL
                 iolink_out_ba[4] = (byte)(ulength & 0xff);
                 iolink_out_ba[5] = (byte)(ulength >> 8);
 
-                iolink_out_ba[0] = (byte)0x01;
-                iolink_out_ba[iolink_bufflength - 1] = (byte)0x01;
+                iolink_out_ba[0] = 0x01;
+                iolink_out_ba[iolink_bufflength - 1] = 0x01;
 
 
                 #region T_TRACE...

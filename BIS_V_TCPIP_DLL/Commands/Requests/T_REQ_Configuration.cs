@@ -118,7 +118,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         {
             // Every request here ends its second phase with this single byte 2. Phase 1 carries
             // the command id and its arguments, and phase 2 carries this byte plus any payload.
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             // ProtocolDone only becomes true after the closing byte 2 has been written. The get
             // requests never set it, so for them it stays false.
@@ -226,7 +226,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -324,7 +324,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             ProtocolDone = true;
         }
@@ -416,7 +416,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -514,7 +514,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             ProtocolDone = true;
         }
@@ -597,7 +597,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -693,7 +693,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             ProtocolDone = true;
         }
@@ -776,7 +776,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -879,7 +879,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             ProtocolDone = true;
         }
@@ -962,7 +962,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -1062,7 +1062,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
         }
         #endregion communication methods
@@ -1174,7 +1174,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Requests
         }
         private void WriteBytes02(Stream stream)
         {
-            byte[] outBuffer = new byte[] { (byte)2 };
+            byte[] outBuffer = new byte[] { T_SharedPoolDLL.STX };
             stream.Write(outBuffer, 0, outBuffer.Length);
             // The payload goes out in the second phase, after the single byte 2, while the address
             // and length went out in the first. If UserData_Bytes was never set, or was only ever

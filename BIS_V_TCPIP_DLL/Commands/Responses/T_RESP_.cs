@@ -114,7 +114,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
             stream.Read(buffer, 0, buffer.Length);
 
             // The byte 6 is the ASCII ACK control character. Any other first byte counts as a NAK.
-            if (buffer[0] == (byte)6)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
             {
                 IsAck = true;
             }

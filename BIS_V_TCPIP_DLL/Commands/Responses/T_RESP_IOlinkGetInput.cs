@@ -118,7 +118,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             stream.Read(buffer, 0, buffer.Length);
 
-            if (buffer[0] == (byte)6)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
             {
                 IsAck = true;
             }
@@ -145,7 +145,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             // Ack:
             stream.Read(buffer, 0, buffer.Length);
-            if (buffer[0] == (byte)6)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
             {
                 IsAck = true;
             }

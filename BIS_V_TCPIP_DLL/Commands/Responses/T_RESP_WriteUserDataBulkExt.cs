@@ -150,7 +150,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             IsAck = false;
             stream.Read(buffer, 0, buffer.Length);
-            if (buffer[0] == (byte)6)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
             {
                 IsAck = true;
             }
@@ -187,7 +187,7 @@ namespace BIS_V_TCPIP_DLL.Commands.Responses
 
             buffer = new byte[1];
             stream.Read(buffer, 0, buffer.Length);
-            if (buffer[0] == (byte)6)
+            if (buffer[0] == T_SharedPoolDLL.ACK)
             {
                 IsAck = true;
             }
