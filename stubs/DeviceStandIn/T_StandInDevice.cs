@@ -110,8 +110,8 @@ namespace DeviceStandIn
                     commandListener.Stop();
                 }
             }
-            new Thread(() => AcceptLoop(commandListener, commandConnections)) { IsBackground = true }.Start();
-            new Thread(() => AcceptLoop(dataListener, new List<Socket>())) { IsBackground = true }.Start();
+            Socket commandServer = commandListener.Server, dataServer = dataListener.Server;
+            new Thread(() => AcceptLoop(commandServer, dataServer)) { IsBackground = true }.Start();
         }
 
         public void Dispose()
@@ -141,13 +141,20 @@ namespace DeviceStandIn
                 foreach (Socket s in commandConnections) s.Send(frame);
         }
 
-        private void AcceptLoop(TcpListener listener, List<Socket> own)
+        /// <summary>
+        /// Accepts on both ports in one thread, the command port first when both are ready: a client
+        /// connects its command socket before its data socket, so the numbers keep the client's order.
+        /// </summary>
+        private void AcceptLoop(Socket commandServer, Socket dataServer)
         {
             try
             {
                 while (true)
                 {
-                    Socket socket = listener.AcceptSocket();
+                    var ready = new List<Socket> { commandServer, dataServer };
+                    Socket.Select(ready, null, null, -1);
+                    List<Socket> own = ready.Contains(commandServer) ? commandConnections : new List<Socket>();
+                    Socket socket = (own == commandConnections ? commandServer : dataServer).Accept();
                     socket.NoDelay = true;
                     int sequence;
                     lock (connections)
@@ -158,7 +165,7 @@ namespace DeviceStandIn
                     new Thread(() => Serve(socket, own, sequence)) { IsBackground = true }.Start();
                 }
             }
-            // Dispose stops the listener, also before the first accept: that ends the loop.
+            // Dispose stops the listeners, also before the first accept: that ends the loop.
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
             catch (InvalidOperationException) { }
