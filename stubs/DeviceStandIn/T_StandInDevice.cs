@@ -168,7 +168,6 @@ namespace DeviceStandIn
             // Dispose stops the listeners, also before the first accept: that ends the loop.
             catch (SocketException) { }
             catch (ObjectDisposedException) { }
-            catch (InvalidOperationException) { }
         }
 
         private void Serve(Socket socket, List<Socket> own, int sequence)
